@@ -4,7 +4,7 @@ using CommonServiceLocator.WindsorAdapter;
 using CyteNor.Analytics.Portail.Proxies;
 using CyteNor.Core.Configuration;
 using CyteNor.Core.WebCore.Token;
-using Microsoft.Practices.ServiceLocation;
+using CommonServiceLocator;
 using CyteNor.Analytics.UploadLogs;
 
 namespace CyteNor.Analytics.UploadLogs

@@ -4,7 +4,7 @@ using System.Security.Cryptography;
 using CyteNor.Analytics.Portail.Proxies;
 using CyteNor.Analytics.Portail.Ressource;
 using CyteNor.Core.Helpers;
-using Microsoft.Practices.ServiceLocation;
+using CommonServiceLocator;
 
 namespace CyteNor.Analytics.UploadLogs
 {

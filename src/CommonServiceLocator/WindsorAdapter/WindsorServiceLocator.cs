@@ -5,7 +5,7 @@ namespace CommonServiceLocator.WindsorAdapter
 
     using Castle.Windsor;
 
-    using Microsoft.Practices.ServiceLocation;
+    using CommonServiceLocator;
 
     /// <summary>
     /// Common Service Locator adapter that hands resolution over to Windsor.

@@ -13,7 +13,7 @@ namespace CyteNor.Core.CollectionTools
     /// <summary>
     /// Classe utilitaire des Dictionary .
     /// </summary>
-    public class DictionaryTools
+    public static class DictionaryTools
     {
         public const string COLLECTION_STRING_TEMPLATE = "Type: {0}, Count: {1}";
 
@@ -23,7 +23,7 @@ namespace CyteNor.Core.CollectionTools
         /// Writes each entry with format, which takes {0} as the key and {1} as the value; errors
         /// are caught by SafeExecute and returned in the result instead of thrown.
         /// </summary>
-        public static Resultat<string> DictionaryToString<T>(IDictionary<string, T> items, string format)
+        public static Resultat<string> DictionaryToString<T>(this IDictionary<string, T> items, string format)
         {
             return Resultat<string>.SafeExecute(
                 (resultat) =>

@@ -194,7 +194,7 @@ namespace CyteNor.Core.LogCore
         {
             try
             {
-                DeveloperLog.Debug(MessageFormat.Create(MESSAGE_LOG_FERMETURE_LOGGER_DEBUG), null);
+                DeveloperLog.Debug(MessageFormat.Create(MESSAGE_LOG_FERMETURE_LOGGER_DEBUG), (IModuleLog)null);
                 DeveloperLog.CloseLogger();
                 OnCloseDeveloperLog();
             }
@@ -211,7 +211,7 @@ namespace CyteNor.Core.LogCore
         {
             try
             {
-                Log.Info(MessageFormat.Create(MESSAGE_LOG_FERMETURE_LOGGER_NORMAL), null);
+                Log.Info(MessageFormat.Create(MESSAGE_LOG_FERMETURE_LOGGER_NORMAL), (IModuleLog)null);
                 Log.CloseLogger();
                 OnClose();
             }

@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
+using Castle.MicroKernel.Internal;
 
 namespace Castle.Core.Internal
 {

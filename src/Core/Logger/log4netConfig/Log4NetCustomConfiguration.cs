@@ -1,7 +1,7 @@
 using CyteNor.Core.LogCore;
 using CyteNor.Core.Logger.log4netConfig;
 using CyteNor.Core.Logger.log4netConfig.ConcurrentLock;
-using CyteNor.Core.Log.log4netConfig.Layout;
+using CyteNor.Core.Logger.log4netConfig.Layout;
 using log4net;
 using log4net.Appender;
 using log4net.Core;

@@ -134,10 +134,9 @@ namespace CyteNor.Core.Logger.log4netConfig
                     {
                         if (resultat.Valeur)
                         {
-                            // The format refers to {2} and {3} but only three arguments (0–2) are
-                            // supplied. Any exception from formatting or logging is swallowed by
-                            // the empty catch.
-                            LogCore.Log.Info(MessageFormat.Create("Purge des logs DEVELOPER (DEBUG), {0} jours d'historique: Répertoire:\"{2}\", Pattern de recherche: \"{3}\"",
+                            // Any exception from formatting or logging is swallowed by the empty
+                            // catch.
+                            LogCore.Log.Info(MessageFormat.Create("Purge des logs DEVELOPER (DEBUG), {0} jours d'historique: Répertoire:\"{1}\", Pattern de recherche: \"{2}\"",
                                                                                         nombreDeJourHistorique, RepertoireDesLogs, filePattern));
                         }
                     }
@@ -149,7 +148,7 @@ namespace CyteNor.Core.Logger.log4netConfig
                 {
                     try
                     {
-                        LogCore.Log.Error(MessageFormat.Create("Erreur lors de la purge des logs DEVELOPER (DEBUG), {0} jours d'historique: Répertoire:\"{2}\", Pattern de recherche: \"{3}\"",
+                        LogCore.Log.Error(MessageFormat.Create("Erreur lors de la purge des logs DEVELOPER (DEBUG), {0} jours d'historique: Répertoire:\"{1}\", Pattern de recherche: \"{2}\"",
                                                                                                 nombreDeJourHistorique, 
                                                                                                 RepertoireDesLogs, 
                                                                                                 filePattern),

@@ -135,7 +135,7 @@ namespace CyteNor.Core.WebCore.Token
                 Check.MethodParameter.NonNull(() => password);
                 resultat.Valeur = new TokenAuthentification(login, password);
             },
-            throwNonGeree: true, enregistrerDansJournalEvenements: false, code: TypeErreur.Code, nomEvenement: "0");
+            true, false, null, TypeErreur.Code, "0");
         }
 
         /// <summary>
@@ -150,7 +150,7 @@ namespace CyteNor.Core.WebCore.Token
                 Check.MethodParameter.NonNullEtNonVide(() => tokenEncrypte);
                 resultat.Valeur = new TokenAuthentification(tokenEncrypte);
             },
-            throwNonGeree: true, enregistrerDansJournalEvenements: false, code: TypeErreur.Code, nomEvenement: "0");
+            true, false, null, TypeErreur.Code, "0");
         }
 
         #endregion

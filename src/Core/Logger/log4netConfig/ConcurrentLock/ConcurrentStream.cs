@@ -74,7 +74,7 @@ namespace CyteNor.Core.Logger.log4netConfig.ConcurrentLock
 
             _tacheEcritureLogs = CreeTacheEcriture();
 
-            if (typeof(T) == typeof(Log4NetLogManager))
+            if (typeof(T) == typeof(ILogCore))
                 LogManager.CloseEvent += LogConfigurationClose;
             else
                 LogManager.CloseDeveloperLogEvent += LogConfigurationClose;
@@ -258,7 +258,7 @@ namespace CyteNor.Core.Logger.log4netConfig.ConcurrentLock
                                 {
                                     // Any non-IO error closes the logger matching T and reports to
                                     // the event log; the entry stays queued.
-                                    if (typeof(T) == typeof(Log4NetLogManager))
+                                    if (typeof(T) == typeof(ILogCore))
                                         LogManager.CloseLogger();
                                     else
                                         LogManager.CloseDeveloperLogger();

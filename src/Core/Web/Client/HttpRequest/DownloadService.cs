@@ -17,7 +17,7 @@ namespace CyteNor.Core.Web.Client.HttpRequest
     {
         #region Public Methods
 
-        public Reponse<System.IO.FileInfo> Download(string url, string cheminFichierDestination, CancellationToken cancellationToken, IProgress<int> progress = null, int? timeoutEnSeconde = null, IWebProxy proxy = null, ICredentials credentials = null, NameValueCollection customHeaders = null, X509Certificate clientCertificate = null, string acceptContentType = "application/json, text/plain")
+        public Reponse<System.IO.FileInfo> Download(string url, string cheminFichierDestination, CancellationToken cancellationToken, Helpers.IProgress<int> progress = null, int? timeoutEnSeconde = null, IWebProxy proxy = null, ICredentials credentials = null, NameValueCollection customHeaders = null, X509Certificate clientCertificate = null, string acceptContentType = "application/json, text/plain")
         {
             return DownloadReponseHttp(url, cheminFichierDestination, timeoutEnSeconde, cancellationToken, progress, proxy, credentials, customHeaders, clientCertificate, acceptContentType);
         }
@@ -26,7 +26,7 @@ namespace CyteNor.Core.Web.Client.HttpRequest
 
         #region Private Methods
 
-        private Reponse<System.IO.FileInfo> DownloadReponseHttp(string url, string cheminFichierDestination, int? timeoutEnSeconde, CancellationToken cancellationToken, IProgress<int> progress = null, IWebProxy proxy = null, ICredentials credentials = null, NameValueCollection customHeaders = null, X509Certificate clientCertificate = null, string acceptContentType = "application/json, text/plain")
+        private Reponse<System.IO.FileInfo> DownloadReponseHttp(string url, string cheminFichierDestination, int? timeoutEnSeconde, CancellationToken cancellationToken, Helpers.IProgress<int> progress = null, IWebProxy proxy = null, ICredentials credentials = null, NameValueCollection customHeaders = null, X509Certificate clientCertificate = null, string acceptContentType = "application/json, text/plain")
         {
             try
             {
@@ -102,12 +102,12 @@ namespace CyteNor.Core.Web.Client.HttpRequest
 
                     if (reponse.IsClientError && WebClientConfiguration.LogSiErreurClient)
                     {
-                        Log.Error(MessageFormat.Create("Erreur {0} sur {1} ({2}): {3}", reponse.StatusCode, urlRequete, httpMethod, errorMessageAffiche), typeErreur: TypeErreur.Code, numeroErreur: "0");
+                        Log.Error(MessageFormat.Create("Erreur {0} sur {1} ({2}): {3}", reponse.StatusCode, urlRequete, httpMethod, errorMessageAffiche), typeErreur: TypeErreur.Code, codeErreur: "0");
                     }
 
                     if (!reponse.IsClientError && WebClientConfiguration.LogSiErreurServeur)
                     {
-                        Log.Error(MessageFormat.Create("Erreur {0} sur {1} ({2}): {3}", reponse.StatusCode, urlRequete, httpMethod, errorMessageAffiche), typeErreur: TypeErreur.Code, numeroErreur: "0");
+                        Log.Error(MessageFormat.Create("Erreur {0} sur {1} ({2}): {3}", reponse.StatusCode, urlRequete, httpMethod, errorMessageAffiche), typeErreur: TypeErreur.Code, codeErreur: "0");
                     }
                     // en tout cas, on a bien une reponse 
                 }
@@ -131,7 +131,7 @@ namespace CyteNor.Core.Web.Client.HttpRequest
                     ErrorMessage = string.Format("Erreur non gérée lors de l'envoi de la requête : {0} sur l'url {1}", ex, url)
                 };
 
-                Log.Error(MessageFormat.Create(response.ErrorMessage), ex, () => DownloadReponseHttp(url, cheminFichierDestination, timeoutEnSeconde, cancellationToken, progress, proxy, credentials, customHeaders, clientCertificate, acceptContentType), typeErreur: TypeErreur.Code, numeroErreur: "0");
+                Log.Error(MessageFormat.Create(response.ErrorMessage), ex, () => DownloadReponseHttp(url, cheminFichierDestination, timeoutEnSeconde, cancellationToken, progress, proxy, credentials, customHeaders, clientCertificate, acceptContentType), typeErreur: TypeErreur.Code, codeErreur: "0");
                 return response;
             }
         }

@@ -116,7 +116,7 @@ namespace CyteNor.Core.Web.Client.HttpRequest
                     ErrorMessage = string.Format("Erreur non gérée lors de l'envoi de la requête : {0} sur l'url {1} (POST)", ex, url)
                 };
 
-                Log.Error(MessageFormat.Create(response.ErrorMessage), ex, () => SendTo<R>(url, proxy, credentials, timeoutEnSeconde, customHeaders, clientCertificate), typeErreur: TypeErreur.Code, numeroErreur: "0");
+                Log.Error(MessageFormat.Create(response.ErrorMessage), ex, () => SendTo<R>(url, proxy, credentials, timeoutEnSeconde, customHeaders, clientCertificate), typeErreur: TypeErreur.Code, codeErreur: "0");
                 return response;
             }   
         }

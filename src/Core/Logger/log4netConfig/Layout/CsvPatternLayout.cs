@@ -4,7 +4,7 @@ using log4net.Core;
 using log4net.Layout;
 using log4net.Util;
 
-namespace CyteNor.Core.Log.log4netConfig.Layout
+namespace CyteNor.Core.Logger.log4netConfig.Layout
 {
     /// <summary>
     /// Layout that writes each log event as one CSV row. Fields are quoted and separated by ';',

@@ -1,0 +1,4 @@
+// Espace de noms importé par les fichiers existants, sans type utilisé.
+namespace CyteNor.Core.ExceptionTools
+{
+}

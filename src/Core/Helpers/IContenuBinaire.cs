@@ -1,0 +1,9 @@
+namespace CyteNor.Core.Helpers
+{
+    /// <summary>
+    /// Marque un objet qui porte un contenu binaire.
+    /// </summary>
+    public interface IContenuBinaire
+    {
+    }
+}
