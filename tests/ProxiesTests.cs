@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Net;
+using System.Security.Cryptography;
 using CyteNor.Analytics.Portail.Proxies;
 using CyteNor.Analytics.Portail.Ressource;
 using CyteNor.Analytics.UploadLogs;
@@ -32,7 +33,10 @@ namespace CyteNor.Tests
         {
             var chemin = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".txt");
             File.WriteAllText(chemin, contenu);
-            return new UploadDocumentDto { IdDocument = 1, Md5 = md5 ?? BitConverter.ToString(Upload.GetMd5File(chemin)).Replace("-", string.Empty), CheminSource = chemin };
+            using (var algorithme = MD5.Create())
+            {
+                return new UploadDocumentDto { IdDocument = 1, Md5 = md5 ?? BitConverter.ToString(algorithme.ComputeHash(File.ReadAllBytes(chemin))).Replace("-", string.Empty), CheminSource = chemin };
+            }
         }
 
         [Fact]
