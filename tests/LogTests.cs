@@ -24,7 +24,7 @@ namespace CyteNor.Tests
         /// Configure les deux logs comme Bootstrapper, dans un dossier donné ou nouveau. La configuration se fait
         /// dans un thread qui se termine, comme le thread principal d'un programme : le thread de purge s'arrête alors.
         /// </summary>
-        private static string Configurer(string dossier = null)
+        internal static string Configurer(string dossier = null)
         {
             dossier = dossier ?? Path.Combine(Path.GetTempPath(), "log-" + Guid.NewGuid().ToString("N"));
             var thread = new Thread(() =>
@@ -40,7 +40,7 @@ namespace CyteNor.Tests
             return dossier;
         }
 
-        private static string FichierLog(string dossier)
+        internal static string FichierLog(string dossier)
         {
             return Path.Combine(dossier, "App_" + Date + ".log");
         }
@@ -67,7 +67,7 @@ namespace CyteNor.Tests
         /// <summary>
         /// Les lignes sont écrites par une tâche de fond : attend que le fichier contienne le texte.
         /// </summary>
-        private static string Attendre(string fichier, string texte)
+        internal static string Attendre(string fichier, string texte)
         {
             for (var essai = 0; essai < 100 && !Lire(fichier).Contains(texte); essai++)
             {

@@ -68,7 +68,7 @@ namespace CyteNor.Tests.Outils
                     return;
                 }
 
-                var requete = new RequeteRecue { Methode = contexte.Request.HttpMethod, Url = contexte.Request.Url.ToString(), Entetes = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase) };
+                var requete = new RequeteRecue { Methode = contexte.Request.HttpMethod, Url = contexte.Request.RawUrl, Entetes = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase) };
                 foreach (string cle in contexte.Request.Headers.AllKeys)
                 {
                     requete.Entetes[cle] = contexte.Request.Headers[cle];
