@@ -20,13 +20,23 @@ namespace CyteNor.Tests
     {
         private static readonly string Date = DateTime.Now.ToString("yyyyMMdd");
 
+        private static string _premierDossier;
+
         /// <summary>
         /// Configure les deux logs comme Bootstrapper, dans un dossier donné ou nouveau. La configuration se fait
-        /// dans un thread qui se termine, comme le thread principal d'un programme : le thread de purge s'arrête alors.
+        /// dans un thread qui se termine, comme le thread principal d'un programme. La première configuration du
+        /// processus lance le thread de purge : son dossier reçoit d'anciens fichiers et le thread qui configure
+        /// vit jusqu'à leur archivage.
         /// </summary>
         internal static string Configurer(string dossier = null)
         {
             dossier = dossier ?? Path.Combine(Path.GetTempPath(), "log-" + Guid.NewGuid().ToString("N"));
+            var premiere = _premierDossier == null;
+            if (premiere)
+            {
+                _premierDossier = dossier;
+                SemerAnciensFichiers(dossier);
+            }
             var thread = new Thread(() =>
             {
                 LogManager.CloseAllLogger();
@@ -34,10 +44,24 @@ namespace CyteNor.Tests
                                  .Log()
                                  .ConfigureLogForLog4net(dossier, "App", false, "Tests")
                                  .ConfigureDeveloperLogForLog4net(cheminDossiersLogs: dossier, nomApplication: "Debug");
+                for (var essai = 0; premiere && essai < 200 && !Directory.Exists(Path.Combine(dossier, "backup")); essai++)
+                {
+                    Thread.Sleep(50);
+                }
             });
             thread.Start();
             thread.Join();
             return dossier;
+        }
+
+        private static void SemerAnciensFichiers(string dossier)
+        {
+            Directory.CreateDirectory(dossier);
+            foreach (var fichier in new[] { "App_20200101.log.001", "App_20200102.log.002", "Autre_20200101.log.001" })
+            {
+                File.WriteAllText(Path.Combine(dossier, fichier), "ancienne ligne");
+                File.SetLastWriteTime(Path.Combine(dossier, fichier), DateTime.Now.AddDays(fichier == "App_20200102.log.002" ? -10 : -200));
+            }
         }
 
         internal static string FichierLog(string dossier)
@@ -163,26 +187,14 @@ namespace CyteNor.Tests
         }
 
         [Fact]
-        public void C4_LaPurgeArchiveLesAnciensFichiersCorrespondants()
+        public void C4_LeThreadDePurgeArchiveLesAnciensFichiersCorrespondants()
         {
-            var dossier = Configurer();
-            var ancien = Path.Combine(dossier, "App_20200101.log.001");
-            var recent = Path.Combine(dossier, "App_20200102.log.002");
-            var autre = Path.Combine(dossier, "Autre_20200101.log.001");
-            foreach (var fichier in new[] { ancien, recent, autre })
-            {
-                File.WriteAllText(fichier, "ancienne ligne");
-            }
-            File.SetLastWriteTime(ancien, DateTime.Now.AddDays(-200));
-            File.SetLastWriteTime(autre, DateTime.Now.AddDays(-200));
-            File.SetLastWriteTime(recent, DateTime.Now.AddDays(-10));
+            Configurer();
+            var dossier = _premierDossier;
 
-            IPurgeable manager = new Log4NetLogManager(dossier, "App");
-            manager.PurgeFichiersDeLogs(150);
-
-            Assert.False(File.Exists(ancien));
-            Assert.True(File.Exists(recent));
-            Assert.True(File.Exists(autre));
+            Assert.False(File.Exists(Path.Combine(dossier, "App_20200101.log.001")));
+            Assert.True(File.Exists(Path.Combine(dossier, "App_20200102.log.002")));
+            Assert.True(File.Exists(Path.Combine(dossier, "Autre_20200101.log.001")));
             var archive = Directory.GetFiles(Path.Combine(dossier, "backup"), "backupLog_*.zip").Single();
             using (var zip = new ZipFile(archive))
             {
