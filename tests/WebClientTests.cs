@@ -40,7 +40,7 @@ namespace CyteNor.Tests
             {
                 using (var serveur = ServeurJson("{\"Id\":4,\"Nom\":\"élément\"}"))
                 {
-                    var lecture = service.Get<Element>(serveur.Url + "elements/4");
+                    var lecture = service.Get<Element>(serveur.Url + "elements/4", credentials: new NetworkCredential("u", "p"));
                     var envoi = service.Post<Element, Element>(serveur.Url, "/elements", new Element { Id = 5, Nom = "nouveau" }, new QueryString().Add("mode", "a b"));
 
                     Assert.True(lecture.IsValid);
@@ -53,6 +53,7 @@ namespace CyteNor.Tests
                     Assert.Equal("application/json, text/plain", get.Entetes["Accept"]);
                     Assert.Equal("utf-8", get.Entetes["Accept-Charset"]);
                     Assert.Equal("LICENCE-WEB", get.Entetes["CleLicence"]);
+                    Assert.Equal("Basic " + Convert.ToBase64String(Encoding.UTF8.GetBytes("u:p")), get.Entetes["Authorization"]);
                     var post = serveur.Requetes[1];
                     Assert.Equal("/elements?mode=a%20b", post.Url);
                     Assert.Equal("application/json; charset=utf-8", post.Entetes["Content-Type"]);
@@ -94,6 +95,7 @@ namespace CyteNor.Tests
                 Assert.Equal(Encoding.GetEncoding("iso-8859-1").GetBytes("réponse"), service.Delete<byte[]>(serveur.Url, "octets", new QueryString()).Valeur);
                 Assert.Equal("bson", service.Get<Element>(serveur.Url + "bson").Valeur.Nom);
                 Assert.Equal(new[] { "PUT", "DELETE", "GET" }, serveur.Requetes.Select(r => r.Methode).ToArray());
+                Assert.False(serveur.Requetes[0].Entetes.ContainsKey("CleLicence"));
                 Assert.Equal("iso-8859-1", service.Put<Element, string>(serveur.Url + "texte", new Element()).Charset);
             }
         }
