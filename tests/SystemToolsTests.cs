@@ -14,6 +14,7 @@ using CommonServiceLocator.WindsorAdapter;
 using CyteNor.Core.FileAndDirectoryTools;
 using CyteNor.Core.SystemTools;
 using Microsoft.Win32;
+using CyteNor.Tests.Outils;
 using Xunit;
 
 namespace CyteNor.Tests
@@ -21,11 +22,6 @@ namespace CyteNor.Tests
     public class SystemToolsTests
     {
         private const string CLE = @"SOFTWARE\CyteNor\Tests";
-
-        private static string NouveauDossier()
-        {
-            return Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "outils-" + Guid.NewGuid().ToString("N"))).FullName;
-        }
 
         [Fact]
         public void C30_RegistreCreerEcrireLire()
@@ -129,7 +125,7 @@ namespace CyteNor.Tests
         [Fact]
         public void C36_FichiersEtDossiers()
         {
-            var dossier = NouveauDossier();
+            var dossier = DossierTemporaire.Nouveau("outils");
             File.WriteAllBytes(Path.Combine(dossier, "a.log"), new byte[] { 1, 2 });
             File.WriteAllText(Path.Combine(dossier, "b.txt"), "b");
 

@@ -21,11 +21,6 @@ namespace CyteNor.Tests
             _portail = portail;
         }
 
-        private static string NouveauDossier()
-        {
-            return Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "uploadlogs-" + Guid.NewGuid().ToString("N"))).FullName;
-        }
-
         /// <summary>
         /// Lance UploadLogs.exe ; ses logs vont sous dossierDonnees (LocalApplicationData).
         /// </summary>
@@ -56,8 +51,8 @@ namespace CyteNor.Tests
         [Fact]
         public void P1_UnDossierEstEnvoyeEtLeLogApplicatifEstEcrit()
         {
-            var dossier = NouveauDossier();
-            var donnees = NouveauDossier();
+            var dossier = DossierTemporaire.Nouveau("uploadlogs");
+            var donnees = DossierTemporaire.Nouveau("uploadlogs");
             var premier = EcrireFichier(dossier, "première ligne de log");
             var second = EcrireFichier(dossier, new string('x', 70000));
 
@@ -72,7 +67,7 @@ namespace CyteNor.Tests
         [Fact]
         public void P2_InotLitLeDossierDansLeRegistre()
         {
-            var installation = NouveauDossier();
+            var installation = DossierTemporaire.Nouveau("uploadlogs");
             var fichier = EcrireFichier(Directory.CreateDirectory(Path.Combine(installation, "iNot")).FullName, "log iNot");
             using (var cle = Registry.LocalMachine.CreateSubKey(@"SOFTWARE\CyteNor\RedactionActe\iNot"))
             {
@@ -81,7 +76,7 @@ namespace CyteNor.Tests
 
             try
             {
-                Assert.Equal(ExitCode.Success, Lancer("inot", NouveauDossier()));
+                Assert.Equal(ExitCode.Success, Lancer("inot", DossierTemporaire.Nouveau("uploadlogs")));
                 AssertRecu(fichier);
             }
             finally
@@ -93,29 +88,29 @@ namespace CyteNor.Tests
         [Fact]
         public void P3_LeDossierIisEstAbsentIci()
         {
-            Assert.Equal(ExitCode.FailToPostDocument, Lancer("iis", NouveauDossier()));
+            Assert.Equal(ExitCode.FailToPostDocument, Lancer("iis", DossierTemporaire.Nouveau("uploadlogs")));
         }
 
         [Fact]
         public void DossierAbsentOuFichierVide_EchecSansEnvoi()
         {
-            Assert.Equal(ExitCode.FailToPostDocument, Lancer("\"" + Path.Combine(NouveauDossier(), "absent") + "\"", NouveauDossier()));
+            Assert.Equal(ExitCode.FailToPostDocument, Lancer("\"" + Path.Combine(DossierTemporaire.Nouveau("uploadlogs"), "absent") + "\"", DossierTemporaire.Nouveau("uploadlogs")));
 
-            var dossier = NouveauDossier();
+            var dossier = DossierTemporaire.Nouveau("uploadlogs");
             var vide = EcrireFichier(dossier, string.Empty);
-            Assert.Equal(ExitCode.FailToPostDocument, Lancer("\"" + dossier + "\"", NouveauDossier()));
+            Assert.Equal(ExitCode.FailToPostDocument, Lancer("\"" + dossier + "\"", DossierTemporaire.Nouveau("uploadlogs")));
             Assert.False(File.Exists(Path.Combine(_portail.DossierReception, Path.GetFileName(vide))));
         }
 
         [Fact]
         public void MauvaisMotDePasse_EchecSansEnvoi()
         {
-            var dossier = NouveauDossier();
+            var dossier = DossierTemporaire.Nouveau("uploadlogs");
             var fichier = EcrireFichier(dossier, "refusé");
             _portail.Demarrer(PortailAnalyticsFixture.Login, "UnAutreMotDePasse");
             try
             {
-                Assert.Equal(ExitCode.FailToPostDocument, Lancer("\"" + dossier + "\"", NouveauDossier()));
+                Assert.Equal(ExitCode.FailToPostDocument, Lancer("\"" + dossier + "\"", DossierTemporaire.Nouveau("uploadlogs")));
             }
             finally
             {

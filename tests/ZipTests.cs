@@ -4,30 +4,26 @@ using System.IO;
 using System.Linq;
 using System.Text;
 using CyteNor.Core.Zip;
+using CyteNor.Tests.Outils;
 using Xunit;
 
 namespace CyteNor.Tests
 {
     public class ZipTests
     {
-        private static string NouveauDossier()
-        {
-            return Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "zip-" + Guid.NewGuid().ToString("N"))).FullName;
-        }
-
         [Fact]
         public void C40_C41_UnRepertoireZippeAvecFiltreEtMotDePasseRevientALIdentique()
         {
-            var source = NouveauDossier();
+            var source = DossierTemporaire.Nouveau("zip");
             Directory.CreateDirectory(Path.Combine(source, "sous"));
             File.WriteAllText(Path.Combine(source, "a.log"), "contenu a");
             File.WriteAllText(Path.Combine(source, "sous", "b.log"), new string('b', 10000));
             File.WriteAllText(Path.Combine(source, "ignore.txt"), "non");
-            var archive = Path.Combine(NouveauDossier(), "logs.zip");
+            var archive = Path.Combine(DossierTemporaire.Nouveau("zip"), "logs.zip");
 
             Assert.True(ZipTools.ZipRepertoire(source, archive, @"\.log$", true, "secret").IsValid);
 
-            var destination = NouveauDossier();
+            var destination = DossierTemporaire.Nouveau("zip");
             Assert.False(ZipTools.UnZip(new FileInfo(archive), destination, "faux").IsValid);
             Assert.True(ZipTools.UnZip(new FileInfo(archive), destination, "secret").IsValid);
             Assert.Equal("contenu a", File.ReadAllText(Path.Combine(destination, "a.log")));
@@ -38,7 +34,7 @@ namespace CyteNor.Tests
         [Fact]
         public void C40_C41_FichiersZippesPuisLusEtTailleNonCompressee()
         {
-            var dossier = NouveauDossier();
+            var dossier = DossierTemporaire.Nouveau("zip");
             var a = new FileInfo(Path.Combine(dossier, "a.txt"));
             var b = new FileInfo(Path.Combine(dossier, "b.txt"));
             File.WriteAllText(a.FullName, "aaa");
