@@ -80,6 +80,12 @@ namespace CyteNor.Tests
         }
 
         [Fact]
+        public void C18_UneExpressionQuiNEstPasUnMembreDonneUnNomVide()
+        {
+            Assert.Equal(string.Empty, PropHelper.GetPropName<string, string>(s => s.Trim()));
+        }
+
+        [Fact]
         public void C20_MotDePasseDuJour()
         {
             var motDePasse = MotDePasseJournalierGenerator.Generate();

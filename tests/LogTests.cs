@@ -187,6 +187,19 @@ namespace CyteNor.Tests
         }
 
         [Fact]
+        public void C3_UneExpressionQuiNEstPasUneMethodeEstLoggeeSansLigneDeSortie()
+        {
+            var dossier = Configurer();
+
+            using (new MonitorContext(() => new object()))
+            {
+            }
+
+            Attendre(FichierLog(dossier), "n'est pas de type méthode");
+            Assert.DoesNotContain("Sortie de la méthode", Lire(FichierDebug(dossier)));
+        }
+
+        [Fact]
         public void C4_LeThreadDePurgeArchiveLesAnciensFichiersCorrespondants()
         {
             Configurer();

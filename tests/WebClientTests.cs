@@ -175,6 +175,36 @@ namespace CyteNor.Tests
         }
 
         [Fact]
+        public void C22_UnSecondEnvoiAvecLeMemeUploaderAnnonceSaPropreLongueur()
+        {
+            var uploader = new RequestService().GetMultipartFichierUploader();
+            uploader.AjouterParametre("simple", "valeur");
+
+            using (var serveur = ServeurJson("\"reçu\""))
+            {
+                Assert.True(uploader.UploadToSync<string>(serveur.Url + "upload").IsValid);
+                Assert.True(uploader.UploadToSync<string>(serveur.Url + "upload").IsValid);
+
+                Assert.Equal(serveur.Requetes[0].Corps.Length, serveur.Requetes[1].Corps.Length);
+            }
+        }
+
+        [Fact]
+        public void C23_LeTelechargementRemplaceUnFichierExistantPlusLong()
+        {
+            var contenu = Enumerable.Range(0, 300000).Select(i => (byte)(i % 251)).ToArray();
+            using (var serveur = new ServeurHttpDeTest((contexte, requete) => ServeurHttpDeTest.Repondre(contexte, 200, "application/octet-stream", contenu)))
+            {
+                var destination = Path.GetTempFileName();
+                File.WriteAllBytes(destination, new byte[500000]);
+
+                Assert.True(new DownloadService().Download(serveur.Url + "fichier", destination, CancellationToken.None).IsValid);
+
+                Assert.Equal(contenu, File.ReadAllBytes(destination));
+            }
+        }
+
+        [Fact]
         public void C23_LeTelechargementEcritLeFichierEtRapporteLAvancement()
         {
             var contenu = Enumerable.Range(0, 300000).Select(i => (byte)(i % 251)).ToArray();
@@ -224,6 +254,12 @@ namespace CyteNor.Tests
             Assert.Equal(string.Empty, new QueryString().ToString());
             Assert.Equal(new[] { "p", "q" }, new QueryString("?p=1&q=2&r&s=").GetParameters().Keys.ToArray());
             Assert.Throws<FormatException>(() => new QueryString("p=1"));
+        }
+
+        [Fact]
+        public void C25_UneQueryStringLueGardeSesValeursEchappees()
+        {
+            Assert.Equal("?depuis=2021-03-04T05%3A06%3A07&nom=a%20b", new QueryString("?depuis=2021-03-04T05%3A06%3A07&nom=a%20b").ToString());
         }
     }
 }

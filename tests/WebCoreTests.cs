@@ -115,6 +115,18 @@ namespace CyteNor.Tests
         }
 
         [Fact]
+        public void C27_C28_LesLiensGardentLesFiltresEchappesDeLUrlSelf()
+        {
+            const string urlSelf = "http://api/actes?depuis=2021-03-04T05%3A06%3A07&nom=a%20b&start=10&limit=10";
+            Assert.Equal(urlSelf, UrlBuilder.CreateFromFullUrl(urlSelf).Generate());
+
+            var liste = Liste(10, 35);
+            liste.PopulateNextPreviousLinks(urlSelf, 10, 10, null);
+
+            Assert.Equal("http://api/actes?depuis=2021-03-04T05%3A06%3A07&nom=a%20b&start=20&limit=10", liste.Links[ListeRessources<Dossier>.PARAM_NEXT]);
+        }
+
+        [Fact]
         public void C29_LeJetonSeDechiffreEtUnJetonAbimeDonneUnResultatInvalide()
         {
             var jeton = TokenAuthentification.Create("utilisateur", "mot ¤ de passe");

@@ -10,7 +10,7 @@ namespace CyteNor.Core.Helpers
             // For a value-type property the body is wrapped in a conversion, so the member is read
             // from the UnaryExpression operand.
             var memberExpression = expression.Body as MemberExpression ??
-                                (expression.Body as UnaryExpression).Operand as MemberExpression;
+                                (expression.Body as UnaryExpression)?.Operand as MemberExpression;
             // An expression that is not a member access gives an empty string.
             return memberExpression != null ? memberExpression.Member.Name : string.Empty;
         }

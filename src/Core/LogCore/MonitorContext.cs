@@ -58,7 +58,8 @@ namespace CyteNor.Core.LogCore
 
         public void Close()
         {
-            DeveloperLog.Debug(MessageFormat.Create(MESSAGE_SORTIE, ContextId, MethodeExecuteeInfo.NomDeLaMethode), null, MethodeExecutee);
+            if (MethodeExecuteeInfo != null)
+                DeveloperLog.Debug(MessageFormat.Create(MESSAGE_SORTIE, ContextId, MethodeExecuteeInfo.NomDeLaMethode), null, MethodeExecutee);
         }
 
         protected virtual void Dispose(bool resourcesNative)

@@ -159,7 +159,7 @@ namespace CyteNor.Core.WebCore
                         {
                             var nomParametre = queryParametre.Substring(0, indiceEgalParametre);
                             var valeurParametre = queryParametre.Substring(indiceEgalParametre + 1);
-                            urlBuilder.AddQueryStringVariables(nomParametre, valeurParametre);
+                            urlBuilder._queryStringVariables.Add(nomParametre, valeurParametre);
                         }
                     }
                 }

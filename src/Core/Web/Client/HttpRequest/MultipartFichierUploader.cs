@@ -233,7 +233,7 @@ namespace CyteNor.Core.Web.Client.HttpRequest
             X509Certificate clientCertificate = null)
         {
             // Unlike UploadTo, this sets the flag without checking it, so calling it after an
-            // earlier upload does not throw and sends again with the size accumulated so far.
+            // earlier upload does not throw and sends again.
             lock (this)
             {
                 this._uploadDejaLance = true;
@@ -322,10 +322,9 @@ namespace CyteNor.Core.Web.Client.HttpRequest
         {
             try
             {
+                this._tailleTotaleDesParts = 0;
                 foreach (KeyValuePair<string, IPart> part in this._parts)
                 {
-                    // The total is added to the field and never reset, so a second upload on the
-                    // same instance would declare a ContentLength twice as large.
                     this._tailleTotaleDesParts += part.Value.GetLongueurPart();
                 }
 
@@ -474,6 +473,7 @@ namespace CyteNor.Core.Web.Client.HttpRequest
                 // replaced a few lines below, and a failed HEAD goes to the catch as a 503 before
                 // anything is sent.
                 var webRequest = this.PreAuthentification(url, proxy, credentials, customHeaders, clientCertificate);
+                this._tailleTotaleDesParts = 0;
                 foreach (KeyValuePair<string, IPart> part in this._parts)
                 {
                     this._tailleTotaleDesParts += part.Value.GetLongueurPart();
@@ -518,8 +518,6 @@ namespace CyteNor.Core.Web.Client.HttpRequest
 
                 webRequest.Method = "POST";
                 webRequest.ContentType = "multipart/form-data; boundary=" + this._boundary;
-                // As in Upload, the size is added to the field, so on a reused instance it
-                // includes the totals of earlier sends.
                 webRequest.ContentLength = this._tailleTotaleDesParts;
                 webRequest.KeepAlive = true;
                 webRequest.AllowWriteStreamBuffering = false;

@@ -173,14 +173,13 @@ namespace CyteNor.Core.Web.Client.HttpRequest
                     foreach (string parameter in parameters)
                     {
                         // Pairs that do not split into exactly two pieces are skipped, including
-                        // "a=", "a" and values that contain "=". The value is passed to Add
-                        // without being decoded, so a value that was already escaped gets escaped
-                        // a second time.
+                        // "a=", "a" and values that contain "=". The value is kept as
+                        // read, since it is already escaped.
                         string[] champs = parameter.Split(QueryString.EGAL.ToCharArray(), StringSplitOptions.RemoveEmptyEntries);
 
                         if (champs.Length == 2)
                         {
-                            this.Add(champs[0], champs[1]);
+                            this._params.Add(champs[0], champs[1]);
                         }
                     }
                 }

@@ -246,9 +246,7 @@ namespace CyteNor.Core.Web.Client.HttpRequest
                     }
                 });
                                
-                // File.OpenWrite creates the file or opens an existing one at position 0 without
-                // truncating it.
-                using (var destination = File.OpenWrite(cheminFichierDestination))
+                using (var destination = File.Create(cheminFichierDestination))
                 {
                     // Cancellation is checked after each read and before the write, so the chunk
                     // in hand is not written once cancellation is requested.
