@@ -190,27 +190,13 @@ namespace CyteNor.Tests
         }
 
         [Fact]
-        public void C23_LeTelechargementRemplaceUnFichierExistantPlusLong()
+        public void C23_LeTelechargementEcritLeFichierEtRapporteLAvancementEnRemplacantUnFichierPlusLong()
         {
             var contenu = Enumerable.Range(0, 300000).Select(i => (byte)(i % 251)).ToArray();
             using (var serveur = new ServeurHttpDeTest((contexte, requete) => ServeurHttpDeTest.Repondre(contexte, 200, "application/octet-stream", contenu)))
             {
                 var destination = Path.GetTempFileName();
                 File.WriteAllBytes(destination, new byte[500000]);
-
-                Assert.True(new DownloadService().Download(serveur.Url + "fichier", destination, CancellationToken.None).IsValid);
-
-                Assert.Equal(contenu, File.ReadAllBytes(destination));
-            }
-        }
-
-        [Fact]
-        public void C23_LeTelechargementEcritLeFichierEtRapporteLAvancement()
-        {
-            var contenu = Enumerable.Range(0, 300000).Select(i => (byte)(i % 251)).ToArray();
-            using (var serveur = new ServeurHttpDeTest((contexte, requete) => ServeurHttpDeTest.Repondre(contexte, 200, "application/octet-stream", contenu)))
-            {
-                var destination = Path.GetTempFileName();
                 var pourcentages = new System.Collections.Generic.List<int>();
 
                 var reponse = new DownloadService().Download(serveur.Url + "fichier", destination, CancellationToken.None, new Core.Helpers.Progress<int>(pourcentages.Add));
