@@ -117,8 +117,9 @@ namespace CyteNor.Tests
             Log.Error(MessageFormat.Create("erreur"), new InvalidOperationException("cause"));
             DeveloperLog.Debug(MessageFormat.Create("debug seulement"));
             Log.Critical(MessageFormat.Create("critique"));
+            log4net.LogManager.GetLogger(typeof(LogTests)).Fatal("fatale");
 
-            var contenu = Attendre(FichierLog(dossier), "critique");
+            var contenu = Attendre(FichierLog(dossier), "fatale");
             var lignes = contenu.TrimStart('\uFEFF').Split('\n');
             Assert.StartsWith("Date;Niveau;Code d'erreur;Type d'erreur;Application;Module;", lignes[0]);
             Assert.Equal(1, Occurrences(contenu, "Date;Niveau;"));
@@ -127,6 +128,7 @@ namespace CyteNor.Tests
             Assert.Contains("\"erreur\";\"CyteNor.Tests.LogTests\";", contenu);
             Assert.Contains("\"cause\";\"System.InvalidOperationException: cause", contenu);
             Assert.Contains("\"CRITICAL\";", contenu);
+            Assert.Contains("\"FATAL\";", contenu);
             Assert.DoesNotContain("debug seulement", contenu);
         }
 
@@ -144,6 +146,13 @@ namespace CyteNor.Tests
             Assert.Equal(1, Occurrences(contenu, "Date;Niveau;"));
             Assert.Equal(1, Occurrences(contenu, "\uFEFF"));
             Assert.Contains("premier démarrage", contenu);
+
+            using (new FileStream(FichierLog(dossier), FileMode.Open, FileAccess.ReadWrite, FileShare.None))
+            {
+                Log.Info(MessageFormat.Create("pendant le verrou"));
+                Thread.Sleep(300);
+            }
+            Attendre(FichierLog(dossier), "pendant le verrou");
         }
 
         [Fact]

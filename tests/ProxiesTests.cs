@@ -55,10 +55,11 @@ namespace CyteNor.Tests
         }
 
         [Fact]
-        public void A1_RefusMetierLeveUneValidationMetierException_RefusHttpDonneUnResultatInvalide()
+        public void A1_RefusMetierEtRefusHttpDonnentUnResultatInvalide()
         {
-            var exception = Assert.Throws<ValidationMetierException>(() => _proxies.Logs.Post(Document("contenu", "00")));
-            Assert.Contains("MD5", exception.ErreurMetier.ToDisplayedString());
+            var metier = _proxies.Logs.Post(Document("contenu", "00"));
+            Assert.IsType<ValidationMetierException>(metier.InnerException);
+            Assert.Contains("MD5", metier.ValidationMetier.ToDisplayedString());
 
             var refus = _proxies.Logs.Post(Document("contenu"), new NetworkCredential(PortailAnalyticsFixture.Login, "faux"));
             Assert.False(refus.IsValid);

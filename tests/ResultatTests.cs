@@ -47,7 +47,7 @@ namespace CyteNor.Tests
             Assert.True(resultat.HasErreurMetier);
             Assert.Equal(new[] { "message 1", "message 2" }, resultat.ValidationMetier.Messages);
             Assert.Equal("resultat", resultat.ValidationMetier.ErreursDeValidation[0].NomPropriete);
-            Assert.Equal(string.Empty, resultat.ValidationMetier.MessageGlobal ?? string.Empty);
+            Assert.Equal("global" + Environment.NewLine + "autre", resultat.ValidationMetier.MessageGlobal);
 
             var metier = Resultat.SafeExecute(r => new ValidationMetier().CheckEtLeveExceptionSiErreurMetier(false, "règle"));
             Assert.False(metier.IsValid);

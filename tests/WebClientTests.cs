@@ -137,6 +137,7 @@ namespace CyteNor.Tests
             Assert.Equal("iso-8859-1", Reponse<string>.ExtractCharsetFromContentType("application/json; charset=iso-8859-1"));
             Assert.Equal("utf-8", Reponse<string>.ExtractCharsetFromContentType("application/json"));
             Assert.Equal("utf-8", Reponse<string>.ExtractCharsetFromContentType("charset=iso-8859-1"));
+            Assert.Equal("iso-8859-1", Reponse<string>.ExtractCharsetFromContentType("text/plain; charset=\"iso-8859-1\"; format=flowed"));
             Assert.Equal("text/plain", Reponse<string>.ExtractOnlyContentTypeFromContentTypeAndCharset("text/plain; charset=utf-8"));
             Assert.Equal("application/bson", Reponse<string>.ExtractOnlyContentTypeFromContentTypeAndCharset("application/bson"));
         }
@@ -246,6 +247,7 @@ namespace CyteNor.Tests
         public void C25_UneQueryStringLueGardeSesValeursEchappees()
         {
             Assert.Equal("?depuis=2021-03-04T05%3A06%3A07&nom=a%20b", new QueryString("?depuis=2021-03-04T05%3A06%3A07&nom=a%20b").ToString());
+            Assert.Equal("?statut=a,b", new QueryString("?statut=a&statut=b").ToString());
         }
     }
 }

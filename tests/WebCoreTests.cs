@@ -62,6 +62,9 @@ namespace CyteNor.Tests
             Assert.Equal(4, liste.NombreTotalDePages);
             Assert.Equal(10, liste.NombreElementsRetournes);
             Assert.Equal("http://api/Dossier/detail?Id=3", liste.Items[2].Links[ListeRessources<Dossier>.KEY_DETAIL]);
+
+            liste.PopulateNextPreviousLinks(new UrlCreation(), 10, 10, new NameValueCollection { { "filtre", "actif" }, { "start", "10" }, { "limit", "10" } }, "dossiers");
+            Assert.Equal("http://api/ListeRessources`1/dossiers?filtre=actif&start=10&limit=10", liste.Links[ListeRessources<Dossier>.PARAM_SELF]);
         }
 
         [Fact]
@@ -94,7 +97,7 @@ namespace CyteNor.Tests
 
             var nonPaginee = new ListeRessourcesNonPaginee<Dossier>(new List<Dossier> { new Dossier(), new Dossier() });
             nonPaginee.AddItem(new Dossier());
-            Assert.Equal(2, nonPaginee.NombreElementsRetournes);
+            Assert.Equal(3, nonPaginee.NombreElementsRetournes);
             Assert.Equal(3, nonPaginee.Items.Count);
         }
 

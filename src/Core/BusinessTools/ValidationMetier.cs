@@ -87,9 +87,13 @@ namespace CyteNor.Core.BusinessTools
         {
             ValidationTools.Check.MethodParameter.NonNull(() => validationMetierToAdd);
 
-            // The other MessageGlobal is appended only when both are non-blank and it is not
-            // already a substring; when this one is blank, the other is not copied.
-            if (!string.IsNullOrWhiteSpace(validationMetierToAdd.MessageGlobal) && !string.IsNullOrWhiteSpace(this.MessageGlobal) && !this.MessageGlobal.Contains(validationMetierToAdd.MessageGlobal))
+            // The other MessageGlobal is copied when this one is blank, and appended when it is not
+            // already a substring.
+            if (!string.IsNullOrWhiteSpace(validationMetierToAdd.MessageGlobal) && string.IsNullOrWhiteSpace(this.MessageGlobal))
+            {
+                this.MessageGlobal = validationMetierToAdd.MessageGlobal;
+            }
+            else if (!string.IsNullOrWhiteSpace(validationMetierToAdd.MessageGlobal) && !this.MessageGlobal.Contains(validationMetierToAdd.MessageGlobal))
             {
                 this.MessageGlobal += Environment.NewLine + validationMetierToAdd.MessageGlobal;
             }

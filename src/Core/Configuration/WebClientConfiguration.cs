@@ -1,4 +1,6 @@
+using System.Linq;
 using System.Net.Security;
+using System.Security.Cryptography.X509Certificates;
 using System.Runtime.InteropServices;
 using Castle.MicroKernel.Registration;
 using CyteNor.Core.ValidationTools;
@@ -35,13 +37,14 @@ namespace CyteNor.Core.Configuration
         }
 
         /// <summary>
-        /// Cette fonction sert à désactiver la vérification du certificat.
+        /// Cette fonction sert à accepter un certificat non signé (auto-signé) : le nom du serveur reste vérifié.
         /// </summary>
         public WebClientConfiguration DisableUnsignedSSLCertificateCheck()
         {
             if (_certificateCallback == null)
             {
-                _certificateCallback = delegate { return true; };
+                _certificateCallback = (sender, certificat, chaine, erreurs) => erreurs == SslPolicyErrors.None
+                    || (erreurs == SslPolicyErrors.RemoteCertificateChainErrors && chaine.ChainStatus.All(statut => statut.Status == X509ChainStatusFlags.UntrustedRoot));
             }
             System.Net.ServicePointManager.ServerCertificateValidationCallback = _certificateCallback;
             return this;

@@ -65,10 +65,10 @@ namespace CyteNor.Core.FileAndDirectoryTools
 
                 if (sid != null)
                 {
-                    // Only Allow rules that exactly match the group's SID add rights. Deny rules
-                    // are not subtracted, and rights the group gets through nested membership are
-                    // not counted.
-                    if (sid.CompareTo(groupeAVerifier) == 0 && rule.AccessControlType == AccessControlType.Allow)
+                    // Only Allow rules that exactly match the group's SID and apply to the folder
+                    // itself (not inherit-only) add rights. Deny rules are not subtracted, and
+                    // rights the group gets through nested membership are not counted.
+                    if (sid.CompareTo(groupeAVerifier) == 0 && rule.AccessControlType == AccessControlType.Allow && (rule.PropagationFlags & PropagationFlags.InheritOnly) == 0)
                     {
                         // Rights from several matching rules are combined.
                         droitsExistants |= MapGenericRightsToFileSystemRights(rule.FileSystemRights);

@@ -117,9 +117,9 @@ namespace CyteNor.Core.Logger
             using (var ms = new MemoryStream())
             {
                 serializer.WriteObject(ms, traceLogRequest);
-                // The JSON bytes are decoded with the system default code page, and the
-                // StreamWriter below re-encodes the text as UTF-8.
-                jsonString = Encoding.Default.GetString(ms.ToArray());
+                // The serializer writes UTF-8, and the StreamWriter below writes the text as UTF-8
+                // again.
+                jsonString = Encoding.UTF8.GetString(ms.ToArray());
             }
 
             // Post the error on the server

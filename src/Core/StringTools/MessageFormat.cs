@@ -26,7 +26,7 @@ namespace CyteNor.Core.StringTools
             if (Message != null)
             {
                 result = Message;
-                if (Remplacement != null && Remplacement.Any() && Message.IndexOf("{0}", StringComparison.InvariantCulture) != -1)
+                if (Remplacement != null && Remplacement.Any() && Message.IndexOf("{0", StringComparison.InvariantCulture) != -1)
                     result = string.Format(Message, Remplacement);
             }
             return result;

@@ -80,6 +80,9 @@ namespace CyteNor.Core.SystemTools
                         // never returns.
                         process.BeginErrorReadLine();
                         process.BeginOutputReadLine();
+                        // Nothing is written to the child's input: closing it lets a program that
+                        // reads its standard input reach the end and exit.
+                        process.StandardInput.Close();
                     }
                     process.WaitForExit();
                     resultat.Valeur.ExitCode = process.ExitCode;

@@ -166,23 +166,22 @@ namespace CyteNor.Core.SystemTools
                                 continue;
                             }
 
-                            // Two-level case: a field on the closure, then a property on that
-                            // value. A member that is not of the expected kind yields null, not an
-                            // error.
+                            // Two-level case: a field or property on the closure or instance, then a
+                            // field or property on that value.
                             var fieldInfo = memberExpression2.Member as FieldInfo;
                             var valeurEnArgument2 = constantExpression2.Value;
-                            var valeur2 = fieldInfo != null ? fieldInfo.GetValue(valeurEnArgument2) : null;
+                            var valeur2 = fieldInfo != null ? fieldInfo.GetValue(valeurEnArgument2) : ((PropertyInfo)memberExpression2.Member).GetValue(valeurEnArgument2, null);
                             var property = memberExpression.Member as PropertyInfo;
-                            // If the captured object is null, reading an instance property throws
+                            // If the captured object is null, reading an instance member throws
                             // and the whole extraction fails.
-                            var valeurFinale = property != null ? property.GetValue(valeur2, null) : null;
+                            var valeurFinale = property != null ? property.GetValue(valeur2, null) : ((FieldInfo)memberExpression.Member).GetValue(valeur2);
                             parametres.Add(param.Name, valeurFinale);
                         }
                         else
                         {
                             var fieldInfo = memberExpression.Member as FieldInfo;
                             var valeurEnArgument = constantExpression.Value;
-                            var valeur = fieldInfo != null ? fieldInfo.GetValue(valeurEnArgument) : null;
+                            var valeur = fieldInfo != null ? fieldInfo.GetValue(valeurEnArgument) : ((PropertyInfo)memberExpression.Member).GetValue(valeurEnArgument, null);
                             parametres.Add(param.Name, valeur);
                         }
                     }

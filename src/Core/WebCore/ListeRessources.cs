@@ -164,10 +164,10 @@ namespace CyteNor.Core.WebCore
                 }
             }
 
-            parametresAdditionnels.Add(PARAM_LIMIT, limit.ToString(CultureInfo.InvariantCulture));
+            parametresAdditionnels[PARAM_LIMIT] = limit.ToString(CultureInfo.InvariantCulture);
 
             var self = new NameValueCollection(parametresAdditionnels);
-            self.Add(PARAM_START, start.ToString(CultureInfo.InvariantCulture));
+            self[PARAM_START] = start.ToString(CultureInfo.InvariantCulture);
 
             if (Links.ContainsKey(PARAM_SELF))
             {

@@ -45,6 +45,7 @@ namespace CyteNor.Core.WebCore
         public void AddItem(object ressource)
         {
             Items.Add((TR)ressource);
+            NombreElementsRetournes = Items.Count;
         }
         #endregion
     }

@@ -159,7 +159,7 @@ namespace CyteNor.Core.WebCore
                         {
                             var nomParametre = queryParametre.Substring(0, indiceEgalParametre);
                             var valeurParametre = queryParametre.Substring(indiceEgalParametre + 1);
-                            urlBuilder._queryStringVariables.Add(nomParametre, valeurParametre);
+                            urlBuilder._queryStringVariables[nomParametre] = urlBuilder._queryStringVariables.ContainsKey(nomParametre) ? urlBuilder._queryStringVariables[nomParametre] + "," + valeurParametre : valeurParametre;
                         }
                     }
                 }

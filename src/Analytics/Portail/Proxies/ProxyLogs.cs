@@ -107,51 +107,53 @@ namespace CyteNor.Analytics.Portail.Proxies
         /// <returns>Return un objet du type <see cref="UploadDocumentDto" /> en cas de succés, sinon retourne <see cref="ResultatWeb{}" /> invalide avec le message d'erreur.</returns>
         public ResultatWeb<UploadDocumentDto> Post(UploadDocumentDto document, ICredentials credentials = null)
         {
-            // Not wrapped in SafeExecute, unlike Get: exceptions from URL building, the upload or
-            // the business check reach the caller.
-            var resultat = new ResultatWeb<UploadDocumentDto>();
-            var baseUrl = new Uri(ContexteServeurService.GetBaseUrl());
-            var callUrl = "api/V1/Logs";
-
-            var url = baseUrl.Append(callUrl);
-            // AbsoluteUri gives the escaped form of the URL; Get uses ToString, which returns it
-            // unescaped.
-            var response = UploadService.UploadDocument<UploadDocumentDto>(url.AbsoluteUri, document, credentials ?? UtilisateurCourantService.GetCredentials(), ProxyNotairesService.GetProxySiNecessaire());
-
-            resultat.ContextHttpValidationMetier = new ContextHttpValidationMetier
-            {
-                StatusCode = response.StatusCode,
-                Method = "POST",
-                Url = url.AbsoluteUri
-            };
-
-            if (response.IsValid)
-            {
-                resultat.Valeur = response.Valeur;
-            }
-            else
-            {
-
-                if (!string.IsNullOrWhiteSpace(response.ErrorMessage))
+            return ResultatWeb<UploadDocumentDto>.SafeExecute(resultat =>
                 {
-                    try
+                    // Throws if no base URL has been set; inside SafeExecute that becomes an
+                    // invalid result, as do a failed upload and a business error.
+                    var baseUrl = new Uri(ContexteServeurService.GetBaseUrl());
+                    var callUrl = "api/V1/Logs";
+
+                    var url = baseUrl.Append(callUrl);
+                    // AbsoluteUri gives the escaped form of the URL; Get uses ToString, which returns it
+                    // unescaped.
+                    var response = UploadService.UploadDocument<UploadDocumentDto>(url.AbsoluteUri, document, credentials ?? UtilisateurCourantService.GetCredentials(), ProxyNotairesService.GetProxySiNecessaire());
+
+                    resultat.ContextHttpValidationMetier = new ContextHttpValidationMetier
                     {
-                        var validationMetier = JsonConvert.DeserializeObject<ValidationMetier>(response.ErrorMessage);
-                        if (validationMetier != null)
-                        {
-                            resultat.ValidationMetier = validationMetier;
-                        }
+                        StatusCode = response.StatusCode,
+                        Method = "POST",
+                        Url = url.AbsoluteUri
+                    };
+
+                    if (response.IsValid)
+                    {
+                        resultat.Valeur = response.Valeur;
                     }
-                    catch
+                    else
                     {
-                        //Do nothing
+
+                        if (!string.IsNullOrWhiteSpace(response.ErrorMessage))
+                        {
+                            try
+                            {
+                                var validationMetier = JsonConvert.DeserializeObject<ValidationMetier>(response.ErrorMessage);
+                                if (validationMetier != null)
+                                {
+                                    resultat.ValidationMetier = validationMetier;
+                                }
+                            }
+                            catch
+                            {
+                                //Do nothing
+                            }
+                        }
+
+                        resultat.ValidationMetier.LeverExceptionMetierSiErreurMetier();
+                        resultat.EngloberException(new Exception(AnalyticsServeurProxies.GetMessageErreurParCodeErreur(response.StatusCode, response.ErrorMessage)));
                     }
                 }
-
-                resultat.ValidationMetier.LeverExceptionMetierSiErreurMetier();
-                resultat.EngloberException(new Exception(AnalyticsServeurProxies.GetMessageErreurParCodeErreur(response.StatusCode, response.ErrorMessage)));
-            }
-            return resultat;
+            );
         }
 
       

@@ -64,6 +64,7 @@ namespace CyteNor.Analytics.Portail.Proxies
                                     if (keyCytenor.IsValid && keyCytenor.Valeur != null)
                                     {
                                         keyCytenor.Valeur.SetValue(USERTOKENVALUE, tokenAuthentification);
+                                        keyCytenor.Valeur.Close();
                                     }
                                 }
                             }
@@ -99,8 +100,10 @@ namespace CyteNor.Analytics.Portail.Proxies
 
                     if (keyCytenor.IsValid && keyCytenor.Valeur != null)
                     {
+                        var valeurRegistre = keyCytenor.Valeur.GetValue(USERTOKENVALUE);
+                        keyCytenor.Valeur.Close();
                         // A missing value makes ToString throw; the catch turns that into false.
-                        var valeur = keyCytenor.Valeur.GetValue(USERTOKENVALUE).ToString();
+                        var valeur = valeurRegistre.ToString();
                         if (!string.IsNullOrWhiteSpace(valeur)) {
 
                             var tokenAuthentificationDecrypte = TokenAuthentification.Decrypt(valeur);
@@ -141,6 +144,7 @@ namespace CyteNor.Analytics.Portail.Proxies
                 if (keyCytenor.IsValid && keyCytenor.Valeur != null)
                 {
                     var valeur = Convert.ToString(keyCytenor.Valeur.GetValue(USERTOKENVALUE));
+                    keyCytenor.Valeur.Close();
                     if (!string.IsNullOrWhiteSpace(valeur))
                     {
                         return valeur;

@@ -286,11 +286,11 @@ namespace CyteNor.Core.Logger.log4netConfig
             patternLayout.ActivateOptions();
             roller.Layout = patternLayout;
 
-            // Accepts Info through Critical, so Debug entries go only to the developer appender
-            // and never to this file.
+            // Accepts Info and every level above it, so Debug entries go only to the developer
+            // appender and never to this file.
             LevelRangeFilter filterDefault = new LevelRangeFilter();
             filterDefault.LevelMin = Level.Info;
-            filterDefault.LevelMax = Level.Critical;
+            filterDefault.LevelMax = Level.Emergency;
             roller.AddFilter(filterDefault);
 
             roller.AddFilter(new DenyAllFilter());
@@ -360,7 +360,7 @@ namespace CyteNor.Core.Logger.log4netConfig
             // Only events between levelMin and Critical are sent. If levelMin is above Critical,
             // nothing passes the filter.
             filterDefault.LevelMin = levelMin;
-            filterDefault.LevelMax = Level.Critical;
+            filterDefault.LevelMax = Level.Emergency;
             clientToServerAppender.AddFilter(filterDefault);
 
             clientToServerAppender.AddFilter(new DenyAllFilter());
@@ -388,7 +388,7 @@ namespace CyteNor.Core.Logger.log4netConfig
 
             LevelRangeFilter filterDefault = new LevelRangeFilter();
             filterDefault.LevelMin = levelMin;
-            filterDefault.LevelMax = Level.Critical;
+            filterDefault.LevelMax = Level.Emergency;
             appender.AddFilter(filterDefault);
 
             appender.AddFilter(new DenyAllFilter());

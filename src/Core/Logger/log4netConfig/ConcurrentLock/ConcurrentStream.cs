@@ -129,8 +129,10 @@ namespace CyteNor.Core.Logger.log4netConfig.ConcurrentLock
                         {
                             // AutoResetEvent coalesces several Write signals into one wake-up; the
                             // inner loop drains up to the batch limit, so a single signal can
-                            // cover many entries.
-                            WaitHandle.WaitAny(events);
+                            // cover many entries. Entries still queued (batch limit, locked file)
+                            // are written again without waiting for another Write.
+                            if (_syncQueue.IsEmpty)
+                                WaitHandle.WaitAny(events);
 
                             // Cancellation wins over pending data: the remaining queue is written
                             // once by FlushQueue and the task ends.
@@ -199,9 +201,9 @@ namespace CyteNor.Core.Logger.log4netConfig.ConcurrentLock
                                             batchLenght++;
                                         }
                                     }
-                                    // A successful pass resets the short-retry counter;
-                                    // maxRetryCount is never reset.
+                                    // A successful pass resets both retry counters.
                                     waitingAfterException = 0;
+                                    maxRetryCount = 0;
                                 }
                                 catch (IOException)
                                 {
@@ -371,6 +373,8 @@ namespace CyteNor.Core.Logger.log4netConfig.ConcurrentLock
             {
                 if (isNewFile && _instance != null)
                 {
+                    LogManager.CloseEvent -= _instance.LogConfigurationClose;
+                    LogManager.CloseDeveloperLogEvent -= _instance.LogConfigurationClose;
                     _instance._tokenDAnnulation.Cancel();
                     _instance._tacheEcritureLogs.Wait();
                     _instance = null;

@@ -172,14 +172,14 @@ namespace CyteNor.Core.Web.Client.HttpRequest
 
                     foreach (string parameter in parameters)
                     {
-                        // Pairs that do not split into exactly two pieces are skipped, including
-                        // "a=", "a" and values that contain "=". The value is kept as
-                        // read, since it is already escaped.
-                        string[] champs = parameter.Split(QueryString.EGAL.ToCharArray(), StringSplitOptions.RemoveEmptyEntries);
+                        // The pair is split at its first "=", so a value keeps any "=" it contains;
+                        // "a=" and "a" are skipped. The value is kept as read, since it is already
+                        // escaped, and the values of a repeated name are joined with ",".
+                        string[] champs = parameter.Split(QueryString.EGAL.ToCharArray(), 2, StringSplitOptions.RemoveEmptyEntries);
 
                         if (champs.Length == 2)
                         {
-                            this._params.Add(champs[0], champs[1]);
+                            this._params[champs[0]] = this._params.ContainsKey(champs[0]) ? this._params[champs[0]] + "," + champs[1] : champs[1];
                         }
                     }
                 }

@@ -110,9 +110,8 @@ namespace CyteNor.Core.Web.Client.HttpRequest
             // "iso-8859-1".
             if ((index = contentType.IndexOf(CHARSET_KEY_IN_CONTENT_TYPE, 0, StringComparison.InvariantCultureIgnoreCase)) > 0)
             {
-                // Everything after "charset=" is taken, trimmed, up to the end of the header,
-                // including any parameters that follow it.
-                charset = contentType.Substring(index + CHARSET_KEY_IN_CONTENT_TYPE.Length).Trim();
+                // The value after "charset=" is taken up to the next ";", trimmed and unquoted.
+                charset = contentType.Substring(index + CHARSET_KEY_IN_CONTENT_TYPE.Length).Split(';')[0].Trim().Trim('"');
             }            
 
             return charset;
@@ -351,7 +350,6 @@ namespace CyteNor.Core.Web.Client.HttpRequest
             reponse.Charset = Reponse<T>.ExtractCharsetFromContentType(httpResponse.ContentType);
             reponse.ContentType = Reponse<T>.ExtractOnlyContentTypeFromContentTypeAndCharset(httpResponse.ContentType);
             reponse.Headers = Reponse<T>.GetHeaders(httpResponse.Headers);
-            Encoding encoding = Encoding.GetEncoding(reponse.Charset);
 
             //Récupération du body de reponse si on peut trouver le message d'erreur
             Stream stream = wex.Response.GetResponseStream();
@@ -365,7 +363,7 @@ namespace CyteNor.Core.Web.Client.HttpRequest
                 try
                 {
                     // The decoded body becomes ErrorMessage, and RequestService logs it as is.
-                    reponse.ErrorMessage = encoding.GetString(reponse.Body);
+                    reponse.ErrorMessage = Encoding.GetEncoding(reponse.Charset).GetString(reponse.Body);
                 }
                 catch { }
             }
@@ -406,7 +404,7 @@ namespace CyteNor.Core.Web.Client.HttpRequest
         public static void ReadFully(Stream input, Stream output, CancellationToken cancellationToken, CyteNor.Core.Helpers.IProgress<long> progress)
         {
             var buffer = new byte[65536]; // 64 kB.
-            int bytesRead = 0;
+            long bytesRead = 0;
             int read;
                       
             // The loop ends when Read returns 0, at end of stream. bytesRead is the running total
