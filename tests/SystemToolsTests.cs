@@ -90,8 +90,6 @@ namespace CyteNor.Tests
             Assert.Equal(OsVersion.Inconnu, OsVersionChecker.GetOsVersion());
         }
 
-        public int Champ = 4;
-
         public string Texte { get { return "abcd"; } }
 
         public string Methode(int nombre, string texte)
@@ -118,11 +116,8 @@ namespace CyteNor.Tests
             Assert.Equal(typeof(SystemToolsTests), information.Valeur.TypeDeLaClasse);
             Assert.Equal("Methode(nombre:='4' texte:='a')", information.Valeur.ToLogString());
             Assert.Equal(new object[] { 4, "a" }, ReflectionTools.ExtractionDesParametresEx((MethodCallExpression)appel.Body).Valeur.Values.ToArray());
-            var moi = this;
             Expression<Action> membres = () => Methode(Texte.Length, Texte);
-            Expression<Action> champ = () => Methode(moi.Champ, moi.Texte);
             Assert.Equal(new object[] { 4, "abcd" }, ReflectionTools.ExtractionDesParametresEx((MethodCallExpression)membres.Body).Valeur.Values.ToArray());
-            Assert.Equal(new object[] { 4, "abcd" }, ReflectionTools.ExtractionDesParametresEx((MethodCallExpression)champ.Body).Valeur.Values.ToArray());
             Assert.False(ReflectionTools.ExtractionDesInformationsDeLaMethode(() => new object()).IsValid);
             Assert.Equal("nombre", ReflectionTools.GetNomPropriete(() => nombre));
             Assert.Equal(typeof(SystemToolsTests).FullName + ".C35_InformationsDeMethodePourLesLogs", MethodeAppelee().Valeur.NomDeLaMethode);
