@@ -27,29 +27,29 @@ namespace CyteNor.Analytics.UploadLogs
         {
             get
             {
-                string InsallLocation = string.Empty;
+                string installLocation = string.Empty;
 
                 // Reads InstallLocation from the system registry view; a missing or blank value
                 // falls back to the default base path.
-                Resultat<object> installLocationLng = new RegistreService().GetValue(RegistryHive.LocalMachine,
+                Resultat<object> installLocationRegistre = new RegistreService().GetValue(RegistryHive.LocalMachine,
                     @"SOFTWARE\CyteNor\RedactionActe\iNot",
                     "InstallLocation", null, RegistreService.TypeAffichageRegistre.Systeme);
 
-                if (installLocationLng.IsValid && !String.IsNullOrWhiteSpace(installLocationLng.Valeur as String))
+                if (installLocationRegistre.IsValid && !String.IsNullOrWhiteSpace(installLocationRegistre.Valeur as String))
                 {
-                    InsallLocation = installLocationLng.Valeur as string;
+                    installLocation = installLocationRegistre.Valeur as string;
                 }
-                if(string.IsNullOrEmpty(InsallLocation))
+                if(string.IsNullOrEmpty(installLocation))
                 {
-                    InsallLocation = inotDefaultBasePath;
+                    installLocation = inotDefaultBasePath;
                 }
                 // Ensures exactly one separator before "iNot", so both "D:\App" and "D:\App\" give
                 // "D:\App\iNot".
-                if (!InsallLocation.EndsWith(@"\"))
+                if (!installLocation.EndsWith(@"\"))
                 {
-                    InsallLocation += @"\";
+                    installLocation += @"\";
                 }
-                return string.Format("{0}{1}", InsallLocation, _inotLogsPath);
+                return string.Format("{0}{1}", installLocation, _inotLogsPath);
             }
         }
     }

@@ -8,7 +8,7 @@ namespace CyteNor.Analytics.UploadLogs
         static void Main(string[] args)
         {
             // Starts as failure so only a full pass sets Success.
-            var isSuccess = ExitCode.FailToPostDocument;
+            var exitCode = ExitCode.FailToPostDocument;
 
             try
             {
@@ -53,15 +53,15 @@ namespace CyteNor.Analytics.UploadLogs
                     }
                 }
 
-                isSuccess = ExitCode.Success;
+                exitCode = ExitCode.Success;
             }
             catch (Exception)
             {
                 // Every failure maps to one exit code, and the exception detail is not kept.
-                isSuccess = ExitCode.FailToPostDocument;
+                exitCode = ExitCode.FailToPostDocument;
             }
 
-            Environment.Exit((int)isSuccess);
+            Environment.Exit((int)exitCode);
         }
     }
 }

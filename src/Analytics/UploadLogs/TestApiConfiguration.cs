@@ -5,7 +5,6 @@ using CyteNor.Analytics.Portail.Proxies;
 using CyteNor.Core.Configuration;
 using CyteNor.Core.WebCore.Token;
 using CommonServiceLocator;
-using CyteNor.Analytics.UploadLogs;
 
 namespace CyteNor.Analytics.UploadLogs
 {

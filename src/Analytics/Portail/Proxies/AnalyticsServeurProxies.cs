@@ -34,7 +34,7 @@ namespace CyteNor.Analytics.Portail.Proxies
         /// <param name="link">Link du fichier a récupérer</param>
         /// <param name="credentials">Credentials qui seront utilisées pour la connection, si null on utilise les credentials courants</param>
         /// <param name="customHeaders">Permet d'ajouter ou de specifier une valeur dans les headers</param>
-        /// <returns>Fichier désérialisé sous forme d'objet de type <se cref="t:T" /> en cas de succés ou <see cref="Resultat{}"/> invalide.</returns>
+        /// <returns>Fichier désérialisé sous forme d'objet de type <see cref="t:T" /> en cas de succés ou <see cref="Resultat{}"/> invalide.</returns>
         public Resultat<T> GetByLink<T>(string link, ICredentials credentials = null, NameValueCollection customHeaders = null)
         {
             // Any exception thrown inside the lambda, including the one raised for an invalid
@@ -43,13 +43,13 @@ namespace CyteNor.Analytics.Portail.Proxies
             {
                 // No proxy is passed here, unlike the sub-proxies, so this call never goes through
                 // the internal network proxy.
-                var reponseString = RequestService.Get<T>(link, null, null, credentials
+                var reponse = RequestService.Get<T>(link, null, null, credentials
                     ?? UtilisateurCourantService.GetCredentials(), customHeaders, accept: "application/json, text/plain");
-                if (!reponseString.IsValid)
+                if (!reponse.IsValid)
                 {
-                    throw new Exception(reponseString.ErrorMessage);
+                    throw new Exception(reponse.ErrorMessage);
                 }
-                resultat.Valeur = reponseString.Valeur;
+                resultat.Valeur = reponse.Valeur;
             });
 
         }

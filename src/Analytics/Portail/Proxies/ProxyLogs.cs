@@ -57,26 +57,26 @@ namespace CyteNor.Analytics.Portail.Proxies
                     queryString.Add("id", id.ToString(CultureInfo.InvariantCulture));
                     var url = baseUrl.Append(callUrl, queryString.ToString());
 
-                    var reponseString = RequestService.Get<TestDto>(url.ToString(), null, ProxyNotairesService.GetProxySiNecessaire(), credentials ?? UtilisateurCourantService.GetCredentials(), accept:"application/json, text/plain");
+                    var reponse = RequestService.Get<TestDto>(url.ToString(), null, ProxyNotairesService.GetProxySiNecessaire(), credentials ?? UtilisateurCourantService.GetCredentials(), accept:"application/json, text/plain");
                     // Recorded before the validity check so that failed calls also carry the
                     // status, method and URL.
                     resultat.ContextHttpValidationMetier = new ContextHttpValidationMetier
                     {
-                        StatusCode = reponseString.StatusCode,
+                        StatusCode = reponse.StatusCode,
                         Method = "GET",
                         Url = url.ToString()
                     };
 
-                    if (!reponseString.IsValid)
+                    if (!reponse.IsValid)
                     {
-                        if (!string.IsNullOrWhiteSpace(reponseString.ErrorMessage))
+                        if (!string.IsNullOrWhiteSpace(reponse.ErrorMessage))
                         {
                             try
                             {
                                 // The error body may be a serialized ValidationMetier; anything
                                 // that does not parse is ignored and handled as a plain HTTP error
                                 // below.
-                                var validationMetier = JsonConvert.DeserializeObject<ValidationMetier>(reponseString.ErrorMessage);
+                                var validationMetier = JsonConvert.DeserializeObject<ValidationMetier>(reponse.ErrorMessage);
                                 if (validationMetier != null)
                                 {
                                     resultat.ValidationMetier = validationMetier;
@@ -93,11 +93,11 @@ namespace CyteNor.Analytics.Portail.Proxies
                         resultat.ValidationMetier.LeverExceptionMetierSiErreurMetier();
                         // The raw error body is appended as detail, so the user also sees JSON
                         // that was parsed above.
-                        resultat.EngloberException(new Exception(AnalyticsServeurProxies.GetMessageErreurParCodeErreur(reponseString.StatusCode, reponseString.ErrorMessage)));
+                        resultat.EngloberException(new Exception(AnalyticsServeurProxies.GetMessageErreurParCodeErreur(reponse.StatusCode, reponse.ErrorMessage)));
                     }
 
                     // Runs on failure too, so Valeur holds whatever the failed response carried.
-                    resultat.Valeur = reponseString.Valeur;
+                    resultat.Valeur = reponse.Valeur;
                 }
             );
 
@@ -117,27 +117,27 @@ namespace CyteNor.Analytics.Portail.Proxies
                     var url = baseUrl.Append(callUrl);
                     // AbsoluteUri gives the escaped form of the URL; Get uses ToString, which returns it
                     // unescaped.
-                    var response = UploadService.UploadDocument<UploadDocumentDto>(url.AbsoluteUri, document, credentials ?? UtilisateurCourantService.GetCredentials(), ProxyNotairesService.GetProxySiNecessaire());
+                    var reponse = UploadService.UploadDocument<UploadDocumentDto>(url.AbsoluteUri, document, credentials ?? UtilisateurCourantService.GetCredentials(), ProxyNotairesService.GetProxySiNecessaire());
 
                     resultat.ContextHttpValidationMetier = new ContextHttpValidationMetier
                     {
-                        StatusCode = response.StatusCode,
+                        StatusCode = reponse.StatusCode,
                         Method = "POST",
                         Url = url.AbsoluteUri
                     };
 
-                    if (response.IsValid)
+                    if (reponse.IsValid)
                     {
-                        resultat.Valeur = response.Valeur;
+                        resultat.Valeur = reponse.Valeur;
                     }
                     else
                     {
 
-                        if (!string.IsNullOrWhiteSpace(response.ErrorMessage))
+                        if (!string.IsNullOrWhiteSpace(reponse.ErrorMessage))
                         {
                             try
                             {
-                                var validationMetier = JsonConvert.DeserializeObject<ValidationMetier>(response.ErrorMessage);
+                                var validationMetier = JsonConvert.DeserializeObject<ValidationMetier>(reponse.ErrorMessage);
                                 if (validationMetier != null)
                                 {
                                     resultat.ValidationMetier = validationMetier;
@@ -150,7 +150,7 @@ namespace CyteNor.Analytics.Portail.Proxies
                         }
 
                         resultat.ValidationMetier.LeverExceptionMetierSiErreurMetier();
-                        resultat.EngloberException(new Exception(AnalyticsServeurProxies.GetMessageErreurParCodeErreur(response.StatusCode, response.ErrorMessage)));
+                        resultat.EngloberException(new Exception(AnalyticsServeurProxies.GetMessageErreurParCodeErreur(reponse.StatusCode, reponse.ErrorMessage)));
                     }
                 }
             );

@@ -31,9 +31,7 @@ namespace CyteNor.Analytics.Portail.Proxies
         /// </summary>
         public IWebProxy GetProxySiNecessaire()
         {
-            var proxy = ForcerActivationProxy();
-
-            return proxy ? _proxy : null;
+            return ForcerActivationProxy() ? _proxy : null;
         }
         #endregion
 

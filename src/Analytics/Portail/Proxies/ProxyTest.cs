@@ -54,25 +54,25 @@ namespace CyteNor.Analytics.Portail.Proxies
 
                     // The proxy is returned only when the machine was detected on the internal
                     // network.
-                    var reponseString = RequestService.Get<TestDto>(url.ToString(), null, ProxyNotairesService.GetProxySiNecessaire(), credentials ?? UtilisateurCourantService.GetCredentials(), accept:"application/json, text/plain");
+                    var reponse = RequestService.Get<TestDto>(url.ToString(), null, ProxyNotairesService.GetProxySiNecessaire(), credentials ?? UtilisateurCourantService.GetCredentials(), accept:"application/json, text/plain");
                     // Filled on both success and failure so the caller can tell which request
                     // failed.
                     resultat.ContextHttpValidationMetier = new ContextHttpValidationMetier
                     {
-                        StatusCode = reponseString.StatusCode,
+                        StatusCode = reponse.StatusCode,
                         Method = "GET",
                         Url = url.ToString()
                     };
 
-                    if (!reponseString.IsValid)
+                    if (!reponse.IsValid)
                     {
-                        if (!string.IsNullOrWhiteSpace(reponseString.ErrorMessage))
+                        if (!string.IsNullOrWhiteSpace(reponse.ErrorMessage))
                         {
                             try
                             {
                                 // A body that does not parse leaves the default ValidationMetier
                                 // unchanged.
-                                var validationMetier = JsonConvert.DeserializeObject<ValidationMetier>(reponseString.ErrorMessage);
+                                var validationMetier = JsonConvert.DeserializeObject<ValidationMetier>(reponse.ErrorMessage);
                                 if (validationMetier != null)
                                 {
                                     resultat.ValidationMetier = validationMetier;
@@ -86,10 +86,10 @@ namespace CyteNor.Analytics.Portail.Proxies
 
                         // A business error is raised before the generic HTTP message is attached.
                         resultat.ValidationMetier.LeverExceptionMetierSiErreurMetier();
-                        resultat.EngloberException(new Exception(AnalyticsServeurProxies.GetMessageErreurParCodeErreur(reponseString.StatusCode, reponseString.ErrorMessage)));
+                        resultat.EngloberException(new Exception(AnalyticsServeurProxies.GetMessageErreurParCodeErreur(reponse.StatusCode, reponse.ErrorMessage)));
                     }
 
-                    resultat.Valeur = reponseString.Valeur;
+                    resultat.Valeur = reponse.Valeur;
                 }
             );
 
