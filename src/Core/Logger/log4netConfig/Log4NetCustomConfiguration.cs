@@ -357,7 +357,7 @@ namespace CyteNor.Core.Logger.log4netConfig
             clientToServerAppender.Layout = patternLayout;
 
             LevelRangeFilter filterDefault = new LevelRangeFilter();
-            // Only events between levelMin and Critical are sent. If levelMin is above Critical,
+            // Only events between levelMin and Emergency are sent. If levelMin is above Emergency,
             // nothing passes the filter.
             filterDefault.LevelMin = levelMin;
             filterDefault.LevelMax = Level.Emergency;

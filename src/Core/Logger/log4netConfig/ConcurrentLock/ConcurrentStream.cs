@@ -147,14 +147,14 @@ namespace CyteNor.Core.Logger.log4netConfig.ConcurrentLock
                             {
                                 try
                                 {
-                                    using (var fsVar = new FileStream(_cheminDuFichierDeLog, FileMode.Append, 
+                                    using (var fileStream = new FileStream(_cheminDuFichierDeLog, FileMode.Append, 
                                         _typeAccesAuFichier, _optionDePartageDuFichier))
                                     {
-                                        int batchLenght = 0;
+                                        int batchLength = 0;
                                         // Bounds one file open to about 100001 entries (the check
                                         // is <=) so a steady stream of writes cannot keep the file
                                         // handle open indefinitely.
-                                        while (_syncQueue.TryPeek(out vEntreeDuCache) && batchLenght <= MAX_DEQUEUE_BATCHSIZE)
+                                        while (_syncQueue.TryPeek(out vEntreeDuCache) && batchLength <= MAX_DEQUEUE_BATCHSIZE)
                                         {
                                             // A null entry ends the writer task for good.
                                             if (vEntreeDuCache == null)
@@ -166,7 +166,7 @@ namespace CyteNor.Core.Logger.log4netConfig.ConcurrentLock
                                             if (!_headerDejaEcrit)
                                             {
                                                 // Si Log File exist
-                                                if (fsVar.Length != 0)
+                                                if (fileStream.Length != 0)
                                                 {
                                                     // L'encoding byte a deja etait envoyé
                                                     if (!_encodingBytesDejaEcrits)
@@ -195,10 +195,10 @@ namespace CyteNor.Core.Logger.log4netConfig.ConcurrentLock
                                                 _headerDejaEcrit = true;
                                             }
                                         
-                                            fsVar.Write(vEntreeDuCache.Buffer, vEntreeDuCache.Offset, vEntreeDuCache.Count);
+                                            fileStream.Write(vEntreeDuCache.Buffer, vEntreeDuCache.Offset, vEntreeDuCache.Count);
                                             _syncQueue.TryDequeue(out vEntreeDuCache);
-                                            fsVar.Flush();
-                                            batchLenght++;
+                                            fileStream.Flush();
+                                            batchLength++;
                                         }
                                     }
                                     // A successful pass resets both retry counters.
@@ -212,7 +212,7 @@ namespace CyteNor.Core.Logger.log4netConfig.ConcurrentLock
                                     // is removed, so entries added meanwhile survive.
                                     if ( maxRetryCount >= MAX_RETRY_RETRY_LIMIT)
                                     {
-                                        var queuCount = _syncQueue.Count;
+                                        var queueCount = _syncQueue.Count;
                                         var dequeueCount = 0;
                                         bool isNull = false;
                                         while (_syncQueue.TryDequeue(out vEntreeDuCache))
@@ -222,7 +222,7 @@ namespace CyteNor.Core.Logger.log4netConfig.ConcurrentLock
                                             if (vEntreeDuCache == null)
                                                 isNull = true;
 
-                                            if (dequeueCount == queuCount)
+                                            if (dequeueCount == queueCount)
                                                 break;
                                         }
 
@@ -291,12 +291,12 @@ namespace CyteNor.Core.Logger.log4netConfig.ConcurrentLock
             {
                 try
                 {
-                    using (var fsVar = new FileStream(_cheminDuFichierDeLog, FileMode.Append, _typeAccesAuFichier, _optionDePartageDuFichier))
+                    using (var fileStream = new FileStream(_cheminDuFichierDeLog, FileMode.Append, _typeAccesAuFichier, _optionDePartageDuFichier))
                     {
                         while (_syncQueue.TryPeek(out vEntreeDuCache))
                         {
-                            fsVar.Write(vEntreeDuCache.Buffer, vEntreeDuCache.Offset, vEntreeDuCache.Count);
-                            fsVar.Flush();
+                            fileStream.Write(vEntreeDuCache.Buffer, vEntreeDuCache.Offset, vEntreeDuCache.Count);
+                            fileStream.Flush();
                             _syncQueue.TryDequeue(out vEntreeDuCache);
                         }
                     }
