@@ -59,7 +59,7 @@ namespace CyteNor.Core.CollectionTools
                 false,
                 null,
                 TypeErreur.Code,
-                "0");
+                LogManager.CODE_ERREUR_PAR_DEFAUT);
         }
     }
 }

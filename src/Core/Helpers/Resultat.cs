@@ -167,7 +167,7 @@ namespace CyteNor.Core.Helpers
 		/// dans un fichier ressource en vue d'une traduction.
 		/// <remarks>Par exemple l'erreur 0 associé avec un fichier ressource de l'application donne un code d'erreur unique Erreur0.<br/>Un fichier ressource possède ensuite "Erreur0, Ressource traduit" pour chaque langue</remarks>.</param>
 		/// <returns>retourne une instance de <see cref="Resultat"/> >> peut être une instance avec une <see cref="Exception"/> encapsulé</returns>
-		public static Resultat SafeExecute(Action<Resultat> codeAExecuter, bool logOnError = true, bool logOnValidationMetierError = false, IModuleLog nomDuModule = null, TypeErreur typeErreur = TypeErreur.Code, string codeErreur = "0")
+		public static Resultat SafeExecute(Action<Resultat> codeAExecuter, bool logOnError = true, bool logOnValidationMetierError = false, IModuleLog nomDuModule = null, TypeErreur typeErreur = TypeErreur.Code, string codeErreur = LogManager.CODE_ERREUR_PAR_DEFAUT)
 		{
 			// The result is created before the call so the code can fill it in, and whatever it
 			// wrote before throwing stays in the returned result.
@@ -266,7 +266,7 @@ namespace CyteNor.Core.Helpers
 					// other collections, which go through ToString.
 					if (typeof(T) == typeof(IEnumerable))
 					{
-						IEnumerable valueCollection = (IEnumerable)((object)Valeur);
+						IEnumerable valueCollection = (IEnumerable)Valeur;
 						// Enumerates the whole collection to count it; for example 1 item gives no
 						// plural suffix, and 0 or 3 items add it.
 						int count = valueCollection.Cast<object>().Count();
@@ -308,7 +308,7 @@ namespace CyteNor.Core.Helpers
 		/// dans un fichier ressource en vue d'une traduction.
 		/// <remarks>Par exemple l'erreur 0 associé avec un fichier ressource de l'application donne un code d'erreur unique Erreur0.<br/>Un fichier ressource possède ensuite "Erreur0, Ressource traduit" pour chaque langue</remarks>.</param>
 		/// <returns>retourne une instance de <see cref="Resultat"/> >> peut être une instance avec une <see cref="Exception"/> encapsulé</returns>
-		public static new Resultat<T> SafeExecute(Action<Resultat<T>> codeAExecuter, bool logOnError = true, bool logOnValidationMetierError = false, IModuleLog nomDuModule = null, TypeErreur typeErreur = TypeErreur.Code, string codeErreur = "0")
+		public static new Resultat<T> SafeExecute(Action<Resultat<T>> codeAExecuter, bool logOnError = true, bool logOnValidationMetierError = false, IModuleLog nomDuModule = null, TypeErreur typeErreur = TypeErreur.Code, string codeErreur = LogManager.CODE_ERREUR_PAR_DEFAUT)
 		{
 			// Same flow as Resultat.SafeExecute, but the code receives and fills the typed result
 			// so Valeur is returned with the errors.
@@ -393,7 +393,7 @@ namespace CyteNor.Core.Helpers
 		/// dans un fichier ressource en vue d'une traduction.
 		/// <remarks>Par exemple l'erreur 0 associé avec un fichier ressource de l'application donne un code d'erreur unique Erreur0.<br/>Un fichier ressource possède ensuite "Erreur0, Ressource traduit" pour chaque langue</remarks>.</param>
 		/// <returns>retourne une instance de <see cref="Resultat"/> >> peut être une instance avec une <see cref="Exception"/> encapsulé</returns>
-		public new static ResultatWeb<T> SafeExecute(Action<ResultatWeb<T>> codeAExecuter, bool logOnError = true, bool logOnValidationMetierError = false, IModuleLog nomDuModule = null, TypeErreur typeErreur = TypeErreur.Code, string codeErreur = "0")
+		public new static ResultatWeb<T> SafeExecute(Action<ResultatWeb<T>> codeAExecuter, bool logOnError = true, bool logOnValidationMetierError = false, IModuleLog nomDuModule = null, TypeErreur typeErreur = TypeErreur.Code, string codeErreur = LogManager.CODE_ERREUR_PAR_DEFAUT)
 		{
 			// Same flow as the base SafeExecute; ContextHttpValidationMetier is left null unless
 			// the executed code sets it.

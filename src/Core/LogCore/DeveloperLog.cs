@@ -41,26 +41,26 @@ namespace CyteNor.Core.LogCore
 
 		#region - Méthodes Statiques -
 
-		public static void Debug(MessageFormat messageAFormater, string applicationUserId, Expression<System.Action> methode, IModuleLog nomDuModule = null, TypeErreur typeErreur = TypeErreur.Code, string codeErreur = "0")
+		public static void Debug(MessageFormat messageAFormater, string applicationUserId, Expression<System.Action> methode, IModuleLog nomDuModule = null, TypeErreur typeErreur = TypeErreur.Code, string codeErreur = LogManager.CODE_ERREUR_PAR_DEFAUT)
 		{
 			// Reads the field without the lock, so a call made during a switch may still reach the
 			// previous logger.
 			_customLogManager.Debug(messageAFormater, applicationUserId, methode, nomDuModule, typeErreur, codeErreur);
 		}
 
-		public static void Debug(MessageFormat messageAFormater, Expression<System.Action> methode, IModuleLog nomDuModule = null, TypeErreur typeErreur = TypeErreur.Code, string codeErreur = "0")
+		public static void Debug(MessageFormat messageAFormater, Expression<System.Action> methode, IModuleLog nomDuModule = null, TypeErreur typeErreur = TypeErreur.Code, string codeErreur = LogManager.CODE_ERREUR_PAR_DEFAUT)
 		{
 			// With no user id given, this passes an empty string to the overload that takes a
 			// method.
 			_customLogManager.Debug(messageAFormater, string.Empty, methode, nomDuModule, typeErreur, codeErreur);
 		}
 
-		public static void Debug(MessageFormat messageAFormater, string applicationUserId, IModuleLog nomDuModule = null, TypeErreur typeErreur = TypeErreur.Code, string codeErreur = "0")
+		public static void Debug(MessageFormat messageAFormater, string applicationUserId, IModuleLog nomDuModule = null, TypeErreur typeErreur = TypeErreur.Code, string codeErreur = LogManager.CODE_ERREUR_PAR_DEFAUT)
 		{
 			_customLogManager.Debug(messageAFormater, applicationUserId, nomDuModule, typeErreur, codeErreur);
 		}
 
-		public static void Debug(MessageFormat messageAFormater, IModuleLog nomDuModule = null, TypeErreur typeErreur = TypeErreur.Code, string codeErreur = "0")
+		public static void Debug(MessageFormat messageAFormater, IModuleLog nomDuModule = null, TypeErreur typeErreur = TypeErreur.Code, string codeErreur = LogManager.CODE_ERREUR_PAR_DEFAUT)
 		{
 			_customLogManager.Debug(messageAFormater, nomDuModule, typeErreur, codeErreur);
 		}

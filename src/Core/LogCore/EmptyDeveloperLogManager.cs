@@ -8,19 +8,19 @@ namespace CyteNor.Core.LogCore
 	/// </summary>
 	public class EmptyDeveloperLogManager : IDeveloperLogCore
 	{
-		public void Debug(MessageFormat messageAFormater, string applicationUserId, System.Linq.Expressions.Expression<System.Action> methode, IModuleLog nomDuModule = null, TypeErreur typeErreur = TypeErreur.Code, string codeErreur = "0")
+		public void Debug(MessageFormat messageAFormater, string applicationUserId, System.Linq.Expressions.Expression<System.Action> methode, IModuleLog nomDuModule = null, TypeErreur typeErreur = TypeErreur.Code, string codeErreur = LogManager.CODE_ERREUR_PAR_DEFAUT)
 		{
 		}
 
-		public void Debug(MessageFormat messageAFormater, System.Linq.Expressions.Expression<System.Action> methode, IModuleLog nomDuModule = null, TypeErreur typeErreur = TypeErreur.Code, string codeErreur = "0")
+		public void Debug(MessageFormat messageAFormater, System.Linq.Expressions.Expression<System.Action> methode, IModuleLog nomDuModule = null, TypeErreur typeErreur = TypeErreur.Code, string codeErreur = LogManager.CODE_ERREUR_PAR_DEFAUT)
 		{
 		}
 
-		public void Debug(MessageFormat messageAFormater, string applicationUserId, IModuleLog nomDuModule = null, TypeErreur typeErreur = TypeErreur.Code, string codeErreur = "0")
+		public void Debug(MessageFormat messageAFormater, string applicationUserId, IModuleLog nomDuModule = null, TypeErreur typeErreur = TypeErreur.Code, string codeErreur = LogManager.CODE_ERREUR_PAR_DEFAUT)
 		{
 		}
 
-		public void Debug(MessageFormat messageAFormater, IModuleLog nomDuModule = null, TypeErreur typeErreur = TypeErreur.Code, string codeErreur = "0")
+		public void Debug(MessageFormat messageAFormater, IModuleLog nomDuModule = null, TypeErreur typeErreur = TypeErreur.Code, string codeErreur = LogManager.CODE_ERREUR_PAR_DEFAUT)
 		{
 		}
 

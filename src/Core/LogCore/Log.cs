@@ -39,87 +39,87 @@ namespace CyteNor.Core.LogCore
 		/// Each overload forwards its arguments unchanged, including the default classification of
 		/// code error "0".
 		/// </summary>
-		public static void Error(MessageFormat messageAFormater, string applicationUserId, Exception exception, Expression<System.Action> methode, IModuleLog nomDuModule = null, TypeErreur typeErreur = TypeErreur.Code, string codeErreur = "0")
+		public static void Error(MessageFormat messageAFormater, string applicationUserId, Exception exception, Expression<System.Action> methode, IModuleLog nomDuModule = null, TypeErreur typeErreur = TypeErreur.Code, string codeErreur = LogManager.CODE_ERREUR_PAR_DEFAUT)
 		{
 			_customLogManager.Error(messageAFormater, applicationUserId, exception, methode, nomDuModule, typeErreur, codeErreur);
 		}
 
-		public static void Error(MessageFormat messageAFormater, Exception exception, Expression<System.Action> methode, IModuleLog nomDuModule = null, TypeErreur typeErreur = TypeErreur.Code, string codeErreur = "0")
+		public static void Error(MessageFormat messageAFormater, Exception exception, Expression<System.Action> methode, IModuleLog nomDuModule = null, TypeErreur typeErreur = TypeErreur.Code, string codeErreur = LogManager.CODE_ERREUR_PAR_DEFAUT)
 		{
 			_customLogManager.Error(messageAFormater, exception, methode, nomDuModule, typeErreur, codeErreur);
 		}
 
-		public static void Error(MessageFormat messageAFormater, string applicationUserId, Exception exception, IModuleLog nomDuModule = null, TypeErreur typeErreur = TypeErreur.Code, string codeErreur = "0")
+		public static void Error(MessageFormat messageAFormater, string applicationUserId, Exception exception, IModuleLog nomDuModule = null, TypeErreur typeErreur = TypeErreur.Code, string codeErreur = LogManager.CODE_ERREUR_PAR_DEFAUT)
 		{
 			_customLogManager.Error(messageAFormater, applicationUserId, exception, nomDuModule, typeErreur, codeErreur);
 		}
 
-		public static void Error(MessageFormat messageAFormater, Exception exception, IModuleLog nomDuModule = null, TypeErreur typeErreur = TypeErreur.Code, string codeErreur = "0")
+		public static void Error(MessageFormat messageAFormater, Exception exception, IModuleLog nomDuModule = null, TypeErreur typeErreur = TypeErreur.Code, string codeErreur = LogManager.CODE_ERREUR_PAR_DEFAUT)
 		{
 			_customLogManager.Error(messageAFormater, exception, nomDuModule, typeErreur, codeErreur);
 		}
 
-		public static void Error(MessageFormat messageAFormater, IModuleLog nomDuModule = null, TypeErreur typeErreur = TypeErreur.Code, string codeErreur = "0")
+		public static void Error(MessageFormat messageAFormater, IModuleLog nomDuModule = null, TypeErreur typeErreur = TypeErreur.Code, string codeErreur = LogManager.CODE_ERREUR_PAR_DEFAUT)
 		{
 			_customLogManager.Error(messageAFormater, nomDuModule, typeErreur, codeErreur);
 		}
 
-		public static void Critical(MessageFormat messageAFormater, string applicationUserId, Exception exception, Expression<System.Action> methode, IModuleLog nomDuModule = null, TypeErreur typeErreur = TypeErreur.Code, string codeErreur = "0")
+		public static void Critical(MessageFormat messageAFormater, string applicationUserId, Exception exception, Expression<System.Action> methode, IModuleLog nomDuModule = null, TypeErreur typeErreur = TypeErreur.Code, string codeErreur = LogManager.CODE_ERREUR_PAR_DEFAUT)
 		{
 			_customLogManager.Critical(messageAFormater, applicationUserId, exception, methode, nomDuModule, typeErreur, codeErreur);
 		}
 
-		public static void Critical(MessageFormat messageAFormater, Exception exception, Expression<System.Action> methode, IModuleLog nomDuModule = null, TypeErreur typeErreur = TypeErreur.Code, string codeErreur = "0")
+		public static void Critical(MessageFormat messageAFormater, Exception exception, Expression<System.Action> methode, IModuleLog nomDuModule = null, TypeErreur typeErreur = TypeErreur.Code, string codeErreur = LogManager.CODE_ERREUR_PAR_DEFAUT)
 		{
 			_customLogManager.Critical(messageAFormater, exception, methode, nomDuModule, typeErreur, codeErreur);
 		}
 
-		public static void Critical(MessageFormat messageAFormater, string applicationUserId, Exception exception, IModuleLog nomDuModule = null, TypeErreur typeErreur = TypeErreur.Code, string codeErreur = "0")
+		public static void Critical(MessageFormat messageAFormater, string applicationUserId, Exception exception, IModuleLog nomDuModule = null, TypeErreur typeErreur = TypeErreur.Code, string codeErreur = LogManager.CODE_ERREUR_PAR_DEFAUT)
 		{
 			_customLogManager.Critical(messageAFormater, applicationUserId, exception, nomDuModule, typeErreur, codeErreur);
 		}
 
-		public static void Critical(MessageFormat messageAFormater, Exception exception, IModuleLog nomDuModule = null, TypeErreur typeErreur = TypeErreur.Code, string codeErreur = "0")
+		public static void Critical(MessageFormat messageAFormater, Exception exception, IModuleLog nomDuModule = null, TypeErreur typeErreur = TypeErreur.Code, string codeErreur = LogManager.CODE_ERREUR_PAR_DEFAUT)
 		{
 			_customLogManager.Critical(messageAFormater, exception, nomDuModule, typeErreur, codeErreur);
 		}
 
-		public static void Critical(MessageFormat messageAFormater, IModuleLog nomDuModule = null, TypeErreur typeErreur = TypeErreur.Code, string codeErreur = "0")
+		public static void Critical(MessageFormat messageAFormater, IModuleLog nomDuModule = null, TypeErreur typeErreur = TypeErreur.Code, string codeErreur = LogManager.CODE_ERREUR_PAR_DEFAUT)
 		{
 			_customLogManager.Critical(messageAFormater, nomDuModule, typeErreur, codeErreur);
 		}
 
-		public static void Info(MessageFormat messageAFormater, string applicationUserId, IModuleLog nomDuModule = null, TypeErreur typeErreur = TypeErreur.Code, string codeErreur = "0")
+		public static void Info(MessageFormat messageAFormater, string applicationUserId, IModuleLog nomDuModule = null, TypeErreur typeErreur = TypeErreur.Code, string codeErreur = LogManager.CODE_ERREUR_PAR_DEFAUT)
 		{
 			_customLogManager.Info(messageAFormater, applicationUserId, nomDuModule, typeErreur, codeErreur);
 		}
 
-		public static void Info(MessageFormat messageAFormater, IModuleLog nomDuModule = null, TypeErreur typeErreur = TypeErreur.Code, string codeErreur = "0")
+		public static void Info(MessageFormat messageAFormater, IModuleLog nomDuModule = null, TypeErreur typeErreur = TypeErreur.Code, string codeErreur = LogManager.CODE_ERREUR_PAR_DEFAUT)
 		{
 			_customLogManager.Info(messageAFormater, nomDuModule, typeErreur, codeErreur);
 		}
 
-		public static void Warn(MessageFormat messageAFormater, string applicationUserId, Exception exception, Expression<System.Action> methode, IModuleLog nomDuModule = null, TypeErreur typeErreur = TypeErreur.Code, string codeErreur = "0")
+		public static void Warn(MessageFormat messageAFormater, string applicationUserId, Exception exception, Expression<System.Action> methode, IModuleLog nomDuModule = null, TypeErreur typeErreur = TypeErreur.Code, string codeErreur = LogManager.CODE_ERREUR_PAR_DEFAUT)
 		{
 			_customLogManager.Warn(messageAFormater, applicationUserId, exception, methode, nomDuModule, typeErreur, codeErreur);
 		}
 
-		public static void Warn(MessageFormat messageAFormater, Exception exception, Expression<System.Action> methode, IModuleLog nomDuModule = null, TypeErreur typeErreur = TypeErreur.Code, string codeErreur = "0")
+		public static void Warn(MessageFormat messageAFormater, Exception exception, Expression<System.Action> methode, IModuleLog nomDuModule = null, TypeErreur typeErreur = TypeErreur.Code, string codeErreur = LogManager.CODE_ERREUR_PAR_DEFAUT)
 		{
 			_customLogManager.Warn(messageAFormater, exception, methode, nomDuModule, typeErreur, codeErreur);
 		}
 
-		public static void Warn(MessageFormat messageAFormater, string applicationUserId, Exception exception, IModuleLog nomDuModule = null, TypeErreur typeErreur = TypeErreur.Code, string codeErreur = "0")
+		public static void Warn(MessageFormat messageAFormater, string applicationUserId, Exception exception, IModuleLog nomDuModule = null, TypeErreur typeErreur = TypeErreur.Code, string codeErreur = LogManager.CODE_ERREUR_PAR_DEFAUT)
 		{
 			_customLogManager.Warn(messageAFormater, applicationUserId, exception, nomDuModule, typeErreur, codeErreur);
 		}
 
-		public static void Warn(MessageFormat messageAFormater, Exception exception, IModuleLog nomDuModule = null, TypeErreur typeErreur = TypeErreur.Code, string codeErreur = "0")
+		public static void Warn(MessageFormat messageAFormater, Exception exception, IModuleLog nomDuModule = null, TypeErreur typeErreur = TypeErreur.Code, string codeErreur = LogManager.CODE_ERREUR_PAR_DEFAUT)
 		{
 			_customLogManager.Warn(messageAFormater, exception, nomDuModule, typeErreur, codeErreur);
 		}
 
-		public static void Warn(MessageFormat messageAFormater, IModuleLog nomDuModule = null, TypeErreur typeErreur = TypeErreur.Code, string codeErreur = "0")
+		public static void Warn(MessageFormat messageAFormater, IModuleLog nomDuModule = null, TypeErreur typeErreur = TypeErreur.Code, string codeErreur = LogManager.CODE_ERREUR_PAR_DEFAUT)
 		{
 			_customLogManager.Warn(messageAFormater, nomDuModule, typeErreur, codeErreur);
 		}

@@ -150,24 +150,24 @@ namespace CyteNor.Core.LogCore
 
         private string InternalGetChampCustom()
         {
-            string appId = string.Empty;
+            string champCustom = string.Empty;
 
             if (_retrieveChampCustom != null)
             {
                 try
                 {
-                    var appIdObj = _retrieveChampCustom.DynamicInvoke();
-                    if (appIdObj != null)
-                        appId = appIdObj.ToString();
+                    var champCustomObj = _retrieveChampCustom.DynamicInvoke();
+                    if (champCustomObj != null)
+                        champCustom = champCustomObj.ToString();
                 }
                 catch (Exception e)
                 {
                     // La croix et la banniere pour le dude qui lève une exception ici
-                    appId = e.Message;
+                    champCustom = e.Message;
                 }
             }
 
-            return appId;
+            return champCustom;
         }
 
         /// <summary>
@@ -394,7 +394,7 @@ namespace CyteNor.Core.LogCore
 
                     if (_purgeLogThread != null && !_purgeLogThread.Join(WAIT_FOR_CANCELLATION))
                     {
-                        EventLogWriteEntry(string.Format("{0}", typeof(LogManager).Name), "Timeout lors de l'arrêt du thread de purge à la fermeture du logger", EventLogEntryType.Warning);
+                        EventLogWriteEntry(typeof(LogManager).Name, "Timeout lors de l'arrêt du thread de purge à la fermeture du logger", EventLogEntryType.Warning);
                         _purgeLogThread.Abort();
                     }
 

@@ -18,18 +18,18 @@ namespace CyteNor.Core.Logger.log4netConfig
         /// When no expression is given, the calling method is found by reflection. The level name
         /// in title case, for example "Info", is passed to help locate the frame.
         /// </summary>
-        public static void PrepareAndAddLog(Level niveau, MessageFormat messageAFormater, string applicationUserId, Exception exception, Expression<Action> methode, IModuleLog nomDuModule = null, TypeErreur typeErreur = TypeErreur.Code, string codeErreur = "0")
+        public static void PrepareAndAddLog(Level niveau, MessageFormat messageAFormater, string applicationUserId, Exception exception, Expression<Action> methode, IModuleLog nomDuModule = null, TypeErreur typeErreur = TypeErreur.Code, string codeErreur = CyteNor.Core.LogCore.LogManager.CODE_ERREUR_PAR_DEFAUT)
         {
             string methodeDetails = string.Empty;
-            Resultat<ReflectionTools.MethodeExecuteeInformation> methodeInformationsResulat = methode != null
+            Resultat<ReflectionTools.MethodeExecuteeInformation> methodeInformationsResultat = methode != null
                                         ? ReflectionTools.ExtractionDesInformationsDeLaMethode(methode)
                                         : ReflectionTools.GetMethodeAppelante(
                                             CultureInfo.CurrentCulture.TextInfo.ToTitleCase(niveau.ToString().ToLower()));
 
             Type typeDeLaClasseAppelante;
-            if (methodeInformationsResulat.IsValid)
+            if (methodeInformationsResultat.IsValid)
             {
-                ReflectionTools.MethodeExecuteeInformation methodeInformation = methodeInformationsResulat.Valeur;
+                ReflectionTools.MethodeExecuteeInformation methodeInformation = methodeInformationsResultat.Valeur;
                 typeDeLaClasseAppelante = methodeInformation.TypeDeLaClasse;
                 methodeDetails = methodeInformation.ToLogString();
             }
@@ -66,7 +66,7 @@ namespace CyteNor.Core.Logger.log4netConfig
             }
         }
 
-        private static void AddLog(ILog log, Level niveau, string message, Exception exception, Type typeClasseAppelante, string nomDeLApplication, string applicationUserId, string methodDetail, string champCustom, IModuleLog nomDuModule = null, TypeErreur typeErreur = TypeErreur.Code, string codeErreur = "0")
+        private static void AddLog(ILog log, Level niveau, string message, Exception exception, Type typeClasseAppelante, string nomDeLApplication, string applicationUserId, string methodDetail, string champCustom, IModuleLog nomDuModule = null, TypeErreur typeErreur = TypeErreur.Code, string codeErreur = CyteNor.Core.LogCore.LogManager.CODE_ERREUR_PAR_DEFAUT)
         {
             // The type passed here is used by log4net to locate location information in the call
             // stack.

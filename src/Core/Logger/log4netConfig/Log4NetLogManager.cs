@@ -28,7 +28,7 @@ namespace CyteNor.Core.Logger.log4netConfig
             get { return _nomDuFichier; }
             // A null, empty or whitespace name is replaced by "log", so the getter never returns
             // blank once set; the purge pattern is built from this value.
-            set { _nomDuFichier = value; if (string.IsNullOrWhiteSpace(_nomDuFichier)) {_nomDuFichier = "log"; }}
+            set { _nomDuFichier = value; if (string.IsNullOrWhiteSpace(_nomDuFichier)) {_nomDuFichier = Log4NetCustomConfiguration.DEFAULT_FILENAME_LOG; }}
         }
 
         private string _nomDuFichier;
@@ -115,7 +115,7 @@ namespace CyteNor.Core.Logger.log4netConfig
         /// <param name="exception">Exception qui a provoqué la levée du warning.</param>
         /// <param name="methode">Méthode en cours d'exécution au moment de la levée du warning.</param>
         /// <param name="messageAFormater"> Message formaté expliquant le warning  du warning.</param>
-        public void Warn(MessageFormat messageAFormater, string applicationUserId, Exception exception, Expression<Action> methode, IModuleLog nomDuModule = null, TypeErreur typeErreur = TypeErreur.Code, string codeErreur = "0")
+        public void Warn(MessageFormat messageAFormater, string applicationUserId, Exception exception, Expression<Action> methode, IModuleLog nomDuModule = null, TypeErreur typeErreur = TypeErreur.Code, string codeErreur = LogManager.CODE_ERREUR_PAR_DEFAUT)
         {
             // Every Warn overload ends here; the shorter ones pass null for the user id, exception
             // or method expression.
@@ -136,7 +136,7 @@ namespace CyteNor.Core.Logger.log4netConfig
         /// <param name="exception">Exception qui a provoqué la levée du warning.</param>
         /// <param name="methode">Méthode en cours d'exécution au moment de la levée du warning.</param>
         /// <param name="messageAFormater"> Message formaté expliquant le warning  du warning.</param>
-        public void Warn(MessageFormat messageAFormater, Exception exception, Expression<Action> methode, IModuleLog nomDuModule = null, TypeErreur typeErreur = TypeErreur.Code, string codeErreur = "0")
+        public void Warn(MessageFormat messageAFormater, Exception exception, Expression<Action> methode, IModuleLog nomDuModule = null, TypeErreur typeErreur = TypeErreur.Code, string codeErreur = LogManager.CODE_ERREUR_PAR_DEFAUT)
         {
             // Passes a null applicationUserId, so the entry carries no user.
             this.Warn(messageAFormater, null, exception, methode, nomDuModule, typeErreur, codeErreur);
@@ -147,7 +147,7 @@ namespace CyteNor.Core.Logger.log4netConfig
         /// </summary>
         /// <param name="exception">Exception qui a provoqué la levée du warning.</param>
         /// <param name="messageAFormater"> Message formaté expliquant le warning  du warning.</param>
-        public void Warn(MessageFormat messageAFormater, string applicationUserId, Exception exception, IModuleLog nomDuModule = null, TypeErreur typeErreur = TypeErreur.Code, string codeErreur = "0")
+        public void Warn(MessageFormat messageAFormater, string applicationUserId, Exception exception, IModuleLog nomDuModule = null, TypeErreur typeErreur = TypeErreur.Code, string codeErreur = LogManager.CODE_ERREUR_PAR_DEFAUT)
         {
             this.Warn(messageAFormater, applicationUserId, exception, null, nomDuModule, typeErreur, codeErreur);
         }
@@ -157,7 +157,7 @@ namespace CyteNor.Core.Logger.log4netConfig
         /// </summary>
         /// <param name="exception">Exception qui a provoqué la levée du warning.</param>
         /// <param name="messageAFormater"> Message formaté expliquant le warning  du warning.</param>
-        public void Warn(MessageFormat messageAFormater, Exception exception, IModuleLog nomDuModule = null, TypeErreur typeErreur = TypeErreur.Code, string codeErreur = "0")
+        public void Warn(MessageFormat messageAFormater, Exception exception, IModuleLog nomDuModule = null, TypeErreur typeErreur = TypeErreur.Code, string codeErreur = LogManager.CODE_ERREUR_PAR_DEFAUT)
         {
             this.Warn(messageAFormater, null, exception, null, nomDuModule, typeErreur, codeErreur);
         }
@@ -166,7 +166,7 @@ namespace CyteNor.Core.Logger.log4netConfig
         /// Enregistre un log de type warning (avertissement).
         /// </summary>
         /// <param name="messageAFormater"> Message formaté expliquant le warning  du warning.</param>
-        public void Warn(MessageFormat messageAFormater, IModuleLog nomDuModule = null, TypeErreur typeErreur = TypeErreur.Code, string codeErreur = "0")
+        public void Warn(MessageFormat messageAFormater, IModuleLog nomDuModule = null, TypeErreur typeErreur = TypeErreur.Code, string codeErreur = LogManager.CODE_ERREUR_PAR_DEFAUT)
         {
             // Message-only form: user id, exception and method expression are all null.
             this.Warn(messageAFormater, null, null, null, nomDuModule, typeErreur, codeErreur);
@@ -178,7 +178,7 @@ namespace CyteNor.Core.Logger.log4netConfig
         /// <param name="exception">Exception qui a provoqué l'erreur.</param>
         /// <param name="methode">Méthode en cours d'exécution au moment de l'erreur.</param>
         /// <param name="messageAFormater"> Message formaté expliquant l'erreur.</param>
-        public void Error(MessageFormat messageAFormater, string applicationUserId, Exception exception, Expression<Action> methode, IModuleLog nomDuModule = null, TypeErreur typeErreur = TypeErreur.Code, string codeErreur = "0")
+        public void Error(MessageFormat messageAFormater, string applicationUserId, Exception exception, Expression<Action> methode, IModuleLog nomDuModule = null, TypeErreur typeErreur = TypeErreur.Code, string codeErreur = LogManager.CODE_ERREUR_PAR_DEFAUT)
         {
             // Every Error overload ends here with log4net's Error level.
             Log4NetLogCommon.PrepareAndAddLog(
@@ -197,7 +197,7 @@ namespace CyteNor.Core.Logger.log4netConfig
         /// <param name="exception">Exception qui a provoqué l'erreur.</param>
         /// <param name="methode">Méthode en cours d'exécution au moment de l'erreur.</param>
         /// <param name="messageAFormater"> Message formaté expliquant l'erreur.</param>
-        public void Error(MessageFormat messageAFormater, Exception exception, Expression<Action> methode, IModuleLog nomDuModule = null, TypeErreur typeErreur = TypeErreur.Code, string codeErreur = "0")
+        public void Error(MessageFormat messageAFormater, Exception exception, Expression<Action> methode, IModuleLog nomDuModule = null, TypeErreur typeErreur = TypeErreur.Code, string codeErreur = LogManager.CODE_ERREUR_PAR_DEFAUT)
         {
             this.Error(messageAFormater, null, exception, methode, nomDuModule, typeErreur, codeErreur);
         }
@@ -207,7 +207,7 @@ namespace CyteNor.Core.Logger.log4netConfig
         /// </summary>
         /// <param name="exception">Exception qui a provoqué l'erreur.</param>
         /// <param name="messageAFormater"> Message formaté expliquant l'erreur.</param>
-        public void Error(MessageFormat messageAFormater, string applicationUserId, Exception exception, IModuleLog nomDuModule = null, TypeErreur typeErreur = TypeErreur.Code, string codeErreur = "0")
+        public void Error(MessageFormat messageAFormater, string applicationUserId, Exception exception, IModuleLog nomDuModule = null, TypeErreur typeErreur = TypeErreur.Code, string codeErreur = LogManager.CODE_ERREUR_PAR_DEFAUT)
         {
             this.Error(messageAFormater, applicationUserId, exception, null, nomDuModule, typeErreur, codeErreur);
         }
@@ -217,7 +217,7 @@ namespace CyteNor.Core.Logger.log4netConfig
         /// </summary>
         /// <param name="exception">Exception qui a provoqué l'erreur.</param>
         /// <param name="messageAFormater"> Message formaté expliquant l'erreur.</param>
-        public void Error(MessageFormat messageAFormater, Exception exception, IModuleLog nomDuModule = null, TypeErreur typeErreur = TypeErreur.Code, string codeErreur = "0")
+        public void Error(MessageFormat messageAFormater, Exception exception, IModuleLog nomDuModule = null, TypeErreur typeErreur = TypeErreur.Code, string codeErreur = LogManager.CODE_ERREUR_PAR_DEFAUT)
         {
             this.Error(messageAFormater, null, exception, null, nomDuModule, typeErreur, codeErreur);
         }
@@ -226,7 +226,7 @@ namespace CyteNor.Core.Logger.log4netConfig
         /// Enregistre un log de type error (erreur).
         /// </summary>
         /// <param name="messageAFormater"> Message formaté expliquant l'erreur.</param>
-        public void Error(MessageFormat messageAFormater, IModuleLog nomDuModule = null, TypeErreur typeErreur = TypeErreur.Code, string codeErreur = "0")
+        public void Error(MessageFormat messageAFormater, IModuleLog nomDuModule = null, TypeErreur typeErreur = TypeErreur.Code, string codeErreur = LogManager.CODE_ERREUR_PAR_DEFAUT)
         {
             this.Error(messageAFormater, null, null, null, nomDuModule, typeErreur, codeErreur);
         }
@@ -237,7 +237,7 @@ namespace CyteNor.Core.Logger.log4netConfig
         /// <param name="exception">Exception critique.</param>
         /// <param name="methode">Méthode en cours d'exécution au moment de l'erreur critique.</param>
         /// <param name="messageAFormater"> Message formaté.</param>
-        public void Critical(MessageFormat messageAFormater, string applicationUserId, Exception exception, Expression<Action> methode, IModuleLog nomDuModule = null, TypeErreur typeErreur = TypeErreur.Code, string codeErreur = "0")
+        public void Critical(MessageFormat messageAFormater, string applicationUserId, Exception exception, Expression<Action> methode, IModuleLog nomDuModule = null, TypeErreur typeErreur = TypeErreur.Code, string codeErreur = LogManager.CODE_ERREUR_PAR_DEFAUT)
         {
             // Every Critical overload ends here with log4net's Critical level.
             Log4NetLogCommon.PrepareAndAddLog(
@@ -257,7 +257,7 @@ namespace CyteNor.Core.Logger.log4netConfig
         /// <param name="exception">Exception critique.</param>
         /// <param name="methode">Méthode en cours d'exécution au moment de l'erreur critique.</param>
         /// <param name="messageAFormater"> Message formaté.</param>
-        public void Critical(MessageFormat messageAFormater, Exception exception, Expression<Action> methode, IModuleLog nomDuModule = null, TypeErreur typeErreur = TypeErreur.Code, string codeErreur = "0")
+        public void Critical(MessageFormat messageAFormater, Exception exception, Expression<Action> methode, IModuleLog nomDuModule = null, TypeErreur typeErreur = TypeErreur.Code, string codeErreur = LogManager.CODE_ERREUR_PAR_DEFAUT)
         {
             this.Critical(messageAFormater, null, exception, methode, nomDuModule, typeErreur, codeErreur);
         }
@@ -267,7 +267,7 @@ namespace CyteNor.Core.Logger.log4netConfig
         /// </summary>
         /// <param name="exception">Exception critique.</param>
         /// <param name="messageAFormater"> Message formaté.</param>
-        public void Critical(MessageFormat messageAFormater, string applicationUserId, Exception exception, IModuleLog nomDuModule = null, TypeErreur typeErreur = TypeErreur.Code, string codeErreur = "0")
+        public void Critical(MessageFormat messageAFormater, string applicationUserId, Exception exception, IModuleLog nomDuModule = null, TypeErreur typeErreur = TypeErreur.Code, string codeErreur = LogManager.CODE_ERREUR_PAR_DEFAUT)
         {
             this.Critical(messageAFormater, applicationUserId, exception, null, nomDuModule, typeErreur, codeErreur);
         }
@@ -277,7 +277,7 @@ namespace CyteNor.Core.Logger.log4netConfig
         /// </summary>
         /// <param name="exception">Exception critique.</param>
         /// <param name="messageAFormater"> Message formaté.</param>
-        public void Critical(MessageFormat messageAFormater, Exception exception, IModuleLog nomDuModule = null, TypeErreur typeErreur = TypeErreur.Code, string codeErreur = "0")
+        public void Critical(MessageFormat messageAFormater, Exception exception, IModuleLog nomDuModule = null, TypeErreur typeErreur = TypeErreur.Code, string codeErreur = LogManager.CODE_ERREUR_PAR_DEFAUT)
         {
             this.Critical(messageAFormater, null, exception, null, nomDuModule, typeErreur, codeErreur);
         }
@@ -286,7 +286,7 @@ namespace CyteNor.Core.Logger.log4netConfig
         /// Enregistre un log de type critical (critique).
         /// </summary>
         /// <param name="messageAFormater"> Message formaté.</param>
-        public void Critical(MessageFormat messageAFormater, IModuleLog nomDuModule = null, TypeErreur typeErreur = TypeErreur.Code, string codeErreur = "0")
+        public void Critical(MessageFormat messageAFormater, IModuleLog nomDuModule = null, TypeErreur typeErreur = TypeErreur.Code, string codeErreur = LogManager.CODE_ERREUR_PAR_DEFAUT)
         {
             this.Critical(messageAFormater, null, null, null, nomDuModule, typeErreur, codeErreur);
         }
@@ -295,7 +295,7 @@ namespace CyteNor.Core.Logger.log4netConfig
         /// Enregistre un log de type information.
         /// </summary>
         /// <param name="messageAFormater"> Information sur l'exécution du programme.</param>
-        public void Info(MessageFormat messageAFormater, string applicationUserId, IModuleLog nomDuModule = null, TypeErreur typeErreur = TypeErreur.Code, string codeErreur = "0")
+        public void Info(MessageFormat messageAFormater, string applicationUserId, IModuleLog nomDuModule = null, TypeErreur typeErreur = TypeErreur.Code, string codeErreur = LogManager.CODE_ERREUR_PAR_DEFAUT)
         {
             // Info entries never carry an exception or a method expression.
             Log4NetLogCommon.PrepareAndAddLog(log4net.Core.Level.Info, messageAFormater, applicationUserId, null, null, nomDuModule, typeErreur, codeErreur);
@@ -305,7 +305,7 @@ namespace CyteNor.Core.Logger.log4netConfig
         /// Enregistre un log de type information.
         /// </summary>
         /// <param name="messageAFormater"> Information sur l'exécution du programme.</param>
-        public void Info(MessageFormat messageAFormater, IModuleLog nomDuModule = null, TypeErreur typeErreur = TypeErreur.Code, string codeErreur = "0")
+        public void Info(MessageFormat messageAFormater, IModuleLog nomDuModule = null, TypeErreur typeErreur = TypeErreur.Code, string codeErreur = LogManager.CODE_ERREUR_PAR_DEFAUT)
         {
             this.Info(messageAFormater, null, nomDuModule, typeErreur, codeErreur);
         }

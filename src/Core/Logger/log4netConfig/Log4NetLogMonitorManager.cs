@@ -28,7 +28,7 @@ namespace CyteNor.Core.Logger.log4netConfig
                 _nomDuFichier = value;
 
                 if (string.IsNullOrWhiteSpace(_nomDuFichier))
-                    _nomDuFichier = "debug";
+                    _nomDuFichier = Log4NetCustomConfiguration.DEFAULT_FILENAME_DEVELOPERLOG;
             }
         }
 
@@ -78,7 +78,7 @@ namespace CyteNor.Core.Logger.log4netConfig
                           Expression<Action> methode,
                           IModuleLog nomDuModule = null,
                           TypeErreur typeErreur = TypeErreur.Code,
-                          string codeErreur = "0")
+                          string codeErreur = LogManager.CODE_ERREUR_PAR_DEFAUT)
         {
             Log4NetLogCommon.PrepareAndAddLog(log4net.Core.Level.Debug, messageAFormater, applicationUserId, null, methode, nomDuModule, typeErreur, codeErreur);
         }
@@ -87,7 +87,7 @@ namespace CyteNor.Core.Logger.log4netConfig
                           Expression<Action> methode,
                           IModuleLog nomDuModule = null,
                           TypeErreur typeErreur = TypeErreur.Code,
-                          string codeErreur = "0")
+                          string codeErreur = LogManager.CODE_ERREUR_PAR_DEFAUT)
         {
             Log4NetLogCommon.PrepareAndAddLog(log4net.Core.Level.Debug, messageAFormater, string.Empty, null, methode, nomDuModule, typeErreur, codeErreur);
         }
@@ -96,7 +96,7 @@ namespace CyteNor.Core.Logger.log4netConfig
                           string applicationUserId,
                           IModuleLog nomDuModule = null,
                           TypeErreur typeErreur = TypeErreur.Code,
-                          string codeErreur = "0")
+                          string codeErreur = LogManager.CODE_ERREUR_PAR_DEFAUT)
         {
             Debug(messageAFormater, applicationUserId, null, nomDuModule, typeErreur, codeErreur);
         }
@@ -104,7 +104,7 @@ namespace CyteNor.Core.Logger.log4netConfig
         public void Debug(MessageFormat messageAFormater,
                           IModuleLog nomDuModule = null,
                           TypeErreur typeErreur = TypeErreur.Code,
-                          string codeErreur = "0")
+                          string codeErreur = LogManager.CODE_ERREUR_PAR_DEFAUT)
         {
             // Null user id and null method are passed explicitly; this avoids calling its own
             // overload recursively.
@@ -168,7 +168,7 @@ namespace CyteNor.Core.Logger.log4netConfig
                           Expression<Action> methode,
                           IModuleLog nomDuModule = null,
                           TypeErreur typeErreur = TypeErreur.Code,
-                          string codeErreur = "0")
+                          string codeErreur = LogManager.CODE_ERREUR_PAR_DEFAUT)
         {
             // Trace is logged at Debug level with a null user id.
             Log4NetLogCommon.PrepareAndAddLog(log4net.Core.Level.Debug, messageAFormater, null, null, methode, nomDuModule, typeErreur, codeErreur);

@@ -135,7 +135,7 @@ namespace CyteNor.Core.WebCore.Token
                 Check.MethodParameter.NonNull(() => password);
                 resultat.Valeur = new TokenAuthentification(login, password);
             },
-            true, false, null, TypeErreur.Code, "0");
+            true, false, null, TypeErreur.Code, LogManager.CODE_ERREUR_PAR_DEFAUT);
         }
 
         /// <summary>
@@ -150,7 +150,7 @@ namespace CyteNor.Core.WebCore.Token
                 Check.MethodParameter.NonNullEtNonVide(() => tokenEncrypte);
                 resultat.Valeur = new TokenAuthentification(tokenEncrypte);
             },
-            true, false, null, TypeErreur.Code, "0");
+            true, false, null, TypeErreur.Code, LogManager.CODE_ERREUR_PAR_DEFAUT);
         }
 
         #endregion

@@ -443,7 +443,7 @@ namespace CyteNor.Core.Web.Client.HttpRequest
                 MessageFormat messageFormat = MessageFormat.Create(message);
                 // The delegate passed to the log points to Upload, which is also the case in the
                 // pre-authenticated variant.
-                CyteNor.Core.LogCore.Log.Error(messageFormat, ex, () => this.Upload<R>(url, proxy, credentials, customHeaders, clientCertificate), (IModuleLog)null, TypeErreur.Code, "0");
+                CyteNor.Core.LogCore.Log.Error(messageFormat, ex, () => this.Upload<R>(url, proxy, credentials, customHeaders, clientCertificate), (IModuleLog)null, TypeErreur.Code, CyteNor.Core.LogCore.LogManager.CODE_ERREUR_PAR_DEFAUT);
                 /***********************************************************/
 
                 return reponse;
@@ -576,7 +576,7 @@ namespace CyteNor.Core.Web.Client.HttpRequest
                 reponse.ErrorMessage = message;
 
                 MessageFormat messageFormat = MessageFormat.Create(message);
-                CyteNor.Core.LogCore.Log.Error(messageFormat, ex, () => this.Upload<R>(url, proxy, credentials, customHeaders, clientCertificate), (IModuleLog)null, TypeErreur.Code, "0");
+                CyteNor.Core.LogCore.Log.Error(messageFormat, ex, () => this.Upload<R>(url, proxy, credentials, customHeaders, clientCertificate), (IModuleLog)null, TypeErreur.Code, CyteNor.Core.LogCore.LogManager.CODE_ERREUR_PAR_DEFAUT);
                 /***********************************************************/
 
                 return reponse;
