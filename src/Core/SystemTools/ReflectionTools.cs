@@ -147,8 +147,8 @@ namespace CyteNor.Core.SystemTools
                         var constantExpression = memberExpression.Expression as ConstantExpression;
                         if (constantExpression == null)
                         {
-                            var memberExpression2 = memberExpression.Expression as MemberExpression;
-                            if (memberExpression2 == null)
+                            var memberExpressionObjet = memberExpression.Expression as MemberExpression;
+                            if (memberExpressionObjet == null)
                             {
                                 HandleUnknownExpression(methodCall, indexParam, param, parametres);
                                 indexParam++;
@@ -158,8 +158,8 @@ namespace CyteNor.Core.SystemTools
                             // Pour le cas suivant :
                             // (server) => GetMethodeAppelante(server.isHttps);
 
-                            var constantExpression2 = memberExpression2.Expression as ConstantExpression;
-                            if (constantExpression2 == null)
+                            var constantExpressionObjet = memberExpressionObjet.Expression as ConstantExpression;
+                            if (constantExpressionObjet == null)
                             {
                                 HandleUnknownExpression(methodCall, indexParam, param, parametres);
                                 indexParam++;
@@ -168,13 +168,13 @@ namespace CyteNor.Core.SystemTools
 
                             // Two-level case: a field or property on the closure or instance, then a
                             // field or property on that value.
-                            var fieldInfo = memberExpression2.Member as FieldInfo;
-                            var valeurEnArgument2 = constantExpression2.Value;
-                            var valeur2 = fieldInfo != null ? fieldInfo.GetValue(valeurEnArgument2) : ((PropertyInfo)memberExpression2.Member).GetValue(valeurEnArgument2, null);
+                            var fieldInfo = memberExpressionObjet.Member as FieldInfo;
+                            var valeurEnArgumentObjet = constantExpressionObjet.Value;
+                            var valeurObjet = fieldInfo != null ? fieldInfo.GetValue(valeurEnArgumentObjet) : ((PropertyInfo)memberExpressionObjet.Member).GetValue(valeurEnArgumentObjet, null);
                             var property = memberExpression.Member as PropertyInfo;
                             // If the captured object is null, reading an instance member throws
                             // and the whole extraction fails.
-                            var valeurFinale = property != null ? property.GetValue(valeur2, null) : ((FieldInfo)memberExpression.Member).GetValue(valeur2);
+                            var valeurFinale = property != null ? property.GetValue(valeurObjet, null) : ((FieldInfo)memberExpression.Member).GetValue(valeurObjet);
                             parametres.Add(param.Name, valeurFinale);
                         }
                         else

@@ -258,8 +258,8 @@ namespace CyteNor.Core.WebCore
 
             if (numeroPageActuelle < nombreTotalPages)
             {
-                var start_1 = start + limit;
-                urlBuilder.ChangeQueryStringVariable(PARAM_START, start_1.ToString());
+                var suivant = start + limit;
+                urlBuilder.ChangeQueryStringVariable(PARAM_START, suivant.ToString());
 
                 if (Links.ContainsKey(PARAM_NEXT))
                 {
@@ -270,8 +270,8 @@ namespace CyteNor.Core.WebCore
 
             if (numeroPageActuelle > 1)
             {
-                var start_1 = (start - limit < 0) ? 0 : start - limit;
-                urlBuilder.ChangeQueryStringVariable(PARAM_START, start_1.ToString());
+                var precedent = (start - limit < 0) ? 0 : start - limit;
+                urlBuilder.ChangeQueryStringVariable(PARAM_START, precedent.ToString());
 
                 if (Links.ContainsKey(PARAM_PREVIOUS))
                 {

@@ -73,7 +73,7 @@ namespace CyteNor.Core.Web.Client.HttpRequest
                 }
                 else
                 {
-                    request.Timeout = 60 * 1000; // Valeur par défaut du service.
+                    request.Timeout = RequestService.DEFAULT_TIMEOUT_EN_SECONDE * 1000; // Valeur par défaut du service.
                 }
 
                 try
@@ -102,12 +102,12 @@ namespace CyteNor.Core.Web.Client.HttpRequest
 
                     if (reponse.IsClientError && WebClientConfiguration.LogSiErreurClient)
                     {
-                        Log.Error(MessageFormat.Create("Erreur {0} sur {1} ({2}): {3}", reponse.StatusCode, urlRequete, httpMethod, errorMessageAffiche), typeErreur: TypeErreur.Code, codeErreur: "0");
+                        Log.Error(MessageFormat.Create("Erreur {0} sur {1} ({2}): {3}", reponse.StatusCode, urlRequete, httpMethod, errorMessageAffiche), typeErreur: TypeErreur.Code, codeErreur: LogManager.CODE_ERREUR_PAR_DEFAUT);
                     }
 
                     if (!reponse.IsClientError && WebClientConfiguration.LogSiErreurServeur)
                     {
-                        Log.Error(MessageFormat.Create("Erreur {0} sur {1} ({2}): {3}", reponse.StatusCode, urlRequete, httpMethod, errorMessageAffiche), typeErreur: TypeErreur.Code, codeErreur: "0");
+                        Log.Error(MessageFormat.Create("Erreur {0} sur {1} ({2}): {3}", reponse.StatusCode, urlRequete, httpMethod, errorMessageAffiche), typeErreur: TypeErreur.Code, codeErreur: LogManager.CODE_ERREUR_PAR_DEFAUT);
                     }
                     // en tout cas, on a bien une reponse 
                 }
@@ -131,7 +131,7 @@ namespace CyteNor.Core.Web.Client.HttpRequest
                     ErrorMessage = string.Format("Erreur non gérée lors de l'envoi de la requête : {0} sur l'url {1}", ex, url)
                 };
 
-                Log.Error(MessageFormat.Create(response.ErrorMessage), ex, () => DownloadReponseHttp(url, cheminFichierDestination, timeoutEnSeconde, cancellationToken, progress, proxy, credentials, customHeaders, clientCertificate, acceptContentType), typeErreur: TypeErreur.Code, codeErreur: "0");
+                Log.Error(MessageFormat.Create(response.ErrorMessage), ex, () => DownloadReponseHttp(url, cheminFichierDestination, timeoutEnSeconde, cancellationToken, progress, proxy, credentials, customHeaders, clientCertificate, acceptContentType), typeErreur: TypeErreur.Code, codeErreur: LogManager.CODE_ERREUR_PAR_DEFAUT);
                 return response;
             }
         }

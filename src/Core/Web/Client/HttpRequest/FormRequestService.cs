@@ -65,7 +65,7 @@ namespace CyteNor.Core.Web.Client.HttpRequest
                 }
                 else
                 {
-                    req.Timeout = 60 * 1000; // Valeur par défaut du service.
+                    req.Timeout = RequestService.DEFAULT_TIMEOUT_EN_SECONDE * 1000; // Valeur par défaut du service.
                 }
 
                 if (clientCertificate != null)
@@ -116,7 +116,7 @@ namespace CyteNor.Core.Web.Client.HttpRequest
                     ErrorMessage = string.Format("Erreur non gérée lors de l'envoi de la requête : {0} sur l'url {1} (POST)", ex, url)
                 };
 
-                Log.Error(MessageFormat.Create(response.ErrorMessage), ex, () => SendTo<R>(url, proxy, credentials, timeoutEnSeconde, customHeaders, clientCertificate), typeErreur: TypeErreur.Code, codeErreur: "0");
+                Log.Error(MessageFormat.Create(response.ErrorMessage), ex, () => SendTo<R>(url, proxy, credentials, timeoutEnSeconde, customHeaders, clientCertificate), typeErreur: TypeErreur.Code, codeErreur: LogManager.CODE_ERREUR_PAR_DEFAUT);
                 return response;
             }   
         }

@@ -433,9 +433,9 @@ namespace CyteNor.Core.Web.Client.HttpRequest
         {
             var declaredType = typeof(R);
 
-            using (var mctnet = new MemoryStream(content))
+            using (var memoryStream = new MemoryStream(content))
             {
-                using (var reader = new BsonReader(mctnet))
+                using (var reader = new BsonReader(memoryStream))
                 {
                     // A collection type tells the BSON reader that the root is an array rather
                     // than a document.

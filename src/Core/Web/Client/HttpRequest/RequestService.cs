@@ -338,10 +338,9 @@ namespace CyteNor.Core.Web.Client.HttpRequest
                     // A null payload on POST or PUT sends no body and sets no Content-Type.
                     if (postData != null)
                     {
-                        object objetConverti = postData;
                         // Dates are written in ISO 8601 by IsoDateTimeConverter, so the server
                         // must parse that format.
-                        string jsonOutbound = JsonConvert.SerializeObject(objetConverti, new IsoDateTimeConverter());
+                        string jsonOutbound = JsonConvert.SerializeObject(postData, new IsoDateTimeConverter());
                         byte[] blob = Encoding.UTF8.GetBytes(jsonOutbound);
                         httpWebRequest.ContentType = "application/json; charset=utf-8";
 
