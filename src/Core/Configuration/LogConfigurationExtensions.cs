@@ -9,8 +9,7 @@ namespace CyteNor.Core.Configuration
 
         public static LogConfiguration Log(this CoreConfiguration config)
         {
-            var instance = new LogConfiguration();
-            return instance;
+            return new LogConfiguration();
         }
 
         #endregion

@@ -1,5 +1,4 @@
 using System.Runtime.InteropServices;
-using CyteNor.Core.Configuration;
 
 namespace CyteNor.Core.Configuration
 {
@@ -10,8 +9,7 @@ namespace CyteNor.Core.Configuration
 
         public static WebClientConfiguration WebClient(this CoreConfiguration config)
         {
-            var instance = new WebClientConfiguration();
-            return instance;
+            return new WebClientConfiguration();
         }
 
         #endregion

@@ -284,10 +284,9 @@ namespace CyteNor.Core.Web.Client.HttpRequest
             if(tailleRetourNonCompressee < 0)
             {
                 string tailleHeader = webResponse.GetResponseHeader(HEADER_CUSTOM_TAILLE_NON_COMPRESSEE);
-                string tailleRetourNonCompresseeEnString = tailleHeader;
                 long tailleRetourNonCompresseeLong;
 
-                if(!string.IsNullOrEmpty(tailleHeader) && long.TryParse(tailleRetourNonCompresseeEnString, out tailleRetourNonCompresseeLong))
+                if(!string.IsNullOrEmpty(tailleHeader) && long.TryParse(tailleHeader, out tailleRetourNonCompresseeLong))
                 {
                     tailleRetourNonCompressee = tailleRetourNonCompresseeLong;
                 }
