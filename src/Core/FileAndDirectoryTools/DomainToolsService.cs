@@ -123,9 +123,7 @@ namespace CyteNor.Core.FileAndDirectoryTools
             // as Users, SecurityIdentifier ignores the domain SID argument.
             var domainSid = GetDomainSidInternal();
             // A new instance is built on every call. It is not cached.
-            var usersSid = new SecurityIdentifier(WellKnownSidType.BuiltinUsersSid, domainSid);
-
-            return usersSid;
+            return new SecurityIdentifier(WellKnownSidType.BuiltinUsersSid, domainSid);
         }
 
         public Resultat<SecurityIdentifier> GetEveryoneSid()

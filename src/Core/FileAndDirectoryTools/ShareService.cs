@@ -1,5 +1,6 @@
 using System.Linq;
 using System.Management;
+using System.Security.AccessControl;
 using System.Security.Principal;
 using CyteNor.Core.Helpers;
 
@@ -70,13 +71,13 @@ namespace CyteNor.Core.FileAndDirectoryTools
                                             var aceType = int.Parse(daclItem["AceType"].ToString());
                                             // Only ACE type 0 is considered. Deny entries are
                                             // skipped.
-                                            if (aceType == 0)
+                                            if (aceType == (int)AceType.AccessAllowed)
                                             {
                                                 var accessMask = int.Parse(daclItem["AccessMask"].ToString());
 
                                                 // Only this exact mask counts. A mask with more or
                                                 // fewer bits does not match.
-                                                if (accessMask == 0x1F01FF)
+                                                if (accessMask == (int)FileSystemRights.FullControl)
                                                 {
                                                     return true;
                                                 }

@@ -27,8 +27,7 @@ namespace CyteNor.Core.SystemTools
             {
                 Check.MethodParameter.NonNullEtNonVide(() => nomCle);
 
-                RegistryKey cle = null;
-                cle = RegistryKey.OpenBaseKey(hKey, GetRegistryView(affichageRegistre)).OpenSubKey(nomCle, accesEcriture);
+                RegistryKey cle = RegistryKey.OpenBaseKey(hKey, GetRegistryView(affichageRegistre)).OpenSubKey(nomCle, accesEcriture);
 
                 if (cle != null)
                 {
@@ -228,9 +227,7 @@ namespace CyteNor.Core.SystemTools
                 Check.MethodParameter.NonNull(() => cle);
                 Check.MethodParameter.NonNullEtNonVide(() => nomParametre);
 
-                object valeur = cle.GetValue(nomParametre, valeurParDefautDuParametre);
-
-                resultat.Valeur = valeur;
+                resultat.Valeur = cle.GetValue(nomParametre, valeurParDefautDuParametre);
             });
         }
 
