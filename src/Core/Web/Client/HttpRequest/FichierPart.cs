@@ -75,10 +75,10 @@ namespace CyteNor.Core.Web.Client.HttpRequest
             byte[] buffer = new byte[4096];
             using (var stream = File.OpenRead(CheminFichier))
             {
-                int@byte;
-                while ((@byte = stream.Read(buffer, 0, 4096)) > 0)
+                int nombreOctetsLus;
+                while ((nombreOctetsLus = stream.Read(buffer, 0, 4096)) > 0)
                 {
-                    requestStream.Write(buffer, 0, @byte);
+                    requestStream.Write(buffer, 0, nombreOctetsLus);
                 }
 
             }
